@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
-using Torrarix.DataModelDto;
 using TodoREST.Models;
 
 
@@ -825,6 +824,22 @@ namespace TodoREST
             foreach (var x in dbs)
             {
                 return StockItem.FromDB(x);
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// The whole record of the unit, or null when the project has no unit with this code.
+        /// </summary>
+        public async Task<StockCompleteItem> GetStockCompleteAsync(string ProjectId, string Kode)
+        {
+            string sql = $"SELECT * FROM [{nameof(StockDB)}] WHERE [{nameof(StockDB.projectid)}] = ? AND [{nameof(StockDB.kode)}] = ?";
+
+            List<StockDB> dbs = await database.QueryAsync<StockDB>(sql, ProjectId, Kode);
+
+            foreach (var x in dbs)
+            {
+                return StockCompleteItem.FromDB(x);
             }
             return null;
         }

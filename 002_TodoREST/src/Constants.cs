@@ -1,3 +1,6 @@
+using System;
+using Torrarix.DataModelDto;
+
 namespace TodoREST
 {
 	/// <summary>
@@ -21,5 +24,24 @@ namespace TodoREST
 		public static string PlacePartnerUrl = "https://server.example/medtag2016/api/projects/{0}/app_choices/place_partner";
 		public static string CommunicationPartnerUrl = "https://server.example/medtag2016/api/projects/{0}/app_choices/communication_partner";
 		public static string MediaTypeUrl = "https://server.example/medtag2016/api/projects/{0}/app_choices/media_type";
+		public static string TokenUrl = "https://tagserver.example/api/token";
+
+		/// <summary>
+		/// Marks a date that was never set; converters show it as blank.
+		/// </summary>
+		public static DateTime EmptyDate = new DateTime(1900, 1, 1);
+
+		public static string GetStockStatusText(int status)
+		{
+			switch (status)
+			{
+				case DataConstants.Status.Stock.Available: return "Available";
+				case DataConstants.Status.Stock.Reserved: return "Reserved";
+				case DataConstants.Status.Stock.ReservedApproved: return "Reserved (Approved)";
+				case DataConstants.Status.Stock.SPR: return "SPR";
+				case DataConstants.Status.Stock.Unavailable: return "Unavailable";
+				default: return string.Empty;
+			}
+		}
 	}
 }

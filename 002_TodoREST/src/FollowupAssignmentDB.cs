@@ -36,5 +36,7 @@ namespace TodoREST
 		public byte Priority { get; set; }
 
 		public string CCUsers { get; set; }
+
+		public string LastFollowupAssignmentId { get; set; }
 	}
 }

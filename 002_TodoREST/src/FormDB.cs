@@ -1,4 +1,3 @@
-using Edev.DataModelDto;
 using Newtonsoft.Json;
 using SQLite;
 namespace TodoREST

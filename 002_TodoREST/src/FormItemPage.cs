@@ -3,7 +3,6 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using TodoREST.Services;
-using TodoREST.Utilities;
 
 namespace TodoREST
 {

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Torrarix.DataModel;
-using Caldaren.DataModel;
 
 namespace TodoREST
 {

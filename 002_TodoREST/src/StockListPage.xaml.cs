@@ -1,10 +1,5 @@
 using System;
 using Torrarix.DataModelDto;
-using Torrarix.DataModelDto.ItemReferences;
-using Torrarix.DataModelDto.Service;
-using Torrarix.DataModelDto.Stock;
-using Torrarix.DataModelDto.StockDTOs;
-using Torrarix.DataModelDto.StockDTOs.StockComplete;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using System.Collections.ObjectModel;

@@ -1,4 +1,3 @@
-using Torrarix;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Essentials;

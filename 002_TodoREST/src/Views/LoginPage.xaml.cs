@@ -114,7 +114,7 @@ namespace TodoREST.Views
                 client = new HttpClient();
                 client.MaxResponseContentBufferSize = 256000;
                 // The response body is taken as the whole token string and stored as is.
-                var uri = new Uri("https://tagserver.example/api/token");
+                var uri = new Uri(Constants.TokenUrl);
                 var content = new StringContent(user, Encoding.UTF8, "application/json");
                 HttpResponseMessage response = null;
                 response = await client.PostAsync(uri, content);
