@@ -285,6 +285,12 @@ internal sealed class SalesStore
         lock (gate)
         {
             Upsert(rows, key, AsStored(body));
+            // An assignment, cancellation, approval or decline gives its follow-up that status.
+            var followup = kind == "assignments" ? Find(followups, "FollowupId", Str(body, "FollowupId")) : null;
+            if (followup != null)
+            {
+                followup["Status"] = (int?)body["ActionType"] ?? 0;
+            }
         }
         return Results.Ok();
     }
