@@ -75,6 +75,34 @@ namespace TodoREST.Tests
         }
 
         [Fact]
+        public void UploadSendsFlaggedRowsAndOnlyTheChildrenOfPendingParents()
+        {
+            using var s = new Session();
+            s.OpenFormList("mkt", "mkt123");
+            FormItem form = NewForm("Budi");
+            Do(() => App.AppDataRepository.SyncDB(SyncDBMode.SyncToServer));
+            Assert.Equal("Budi", (string)s.Get("mkt", "mkt123", "forms").Single()["CustName"]);
+
+            // 2: the form itself is unchanged, its new follow-up goes up
+            form.CustName = "Budi Santoso";
+            form.IsSync = 2;
+            var item = new FollowupItem { FollowupId = Guid.NewGuid(), FormId = form.FormId, CreatedDate = DateTime.Today, IsSync = 1 };
+            Do(async () =>
+            {
+                await App.AppDataRepository.SaveFormAsync(form);
+                await App.AppDataRepository.SaveFollowupAsync(item);
+                Assert.True(await App.AppDataRepository.SyncDB(SyncDBMode.SyncToServer));
+            });
+            Assert.Equal("Budi", (string)s.Get("mkt", "mkt123", "forms").Single()["CustName"]);
+            Assert.Equal(item.FollowupId.ToString(), (string)s.Get("mkt", "mkt123", "followups").Single()["FollowupId"]);
+            Do(async () =>
+            {
+                Assert.Equal(0, (await App.AppDataRepository.GetFollowupAsync(item.FollowupId.ToString())).IsSync);
+                Assert.Equal(0, (await App.AppDataRepository.GetFormsAsync(P1.ToString(), DateTime.Today, DateTime.Today, 0, "", "")).Single().IsSync);
+            });
+        }
+
+        [Fact]
         public void FormAddFillsPickersClearsOtherRegionSavesUploadsAndCloses()
         {
             using var s = new Session();
