@@ -835,11 +835,11 @@ namespace TodoREST
         {
             string sql = $"SELECT * FROM [{nameof(StockDB)}] WHERE [{nameof(StockDB.projectid)}] = ? AND [{nameof(StockDB.kode)}] = ?";
 
-            List<StockDB> dbs = await database.QueryAsync<StockDB>(sql, ProjectId, Kode);
+            List<StockCompleteItem> dbs = await database.QueryAsync<StockCompleteItem>(sql, ProjectId, Kode);
 
             foreach (var x in dbs)
             {
-                return StockCompleteItem.FromDB(x);
+                return x;
             }
             return null;
         }

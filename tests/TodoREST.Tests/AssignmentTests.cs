@@ -17,6 +17,18 @@ namespace TodoREST.Tests
         }
 
         /// <summary>
+        /// Logs in as the marketing user and opens a new uploaded follow-up on unit A-01.
+        /// </summary>
+        static FollowupItem OpenNewFollowup(Session s)
+        {
+            s.OpenFormList("mkt", "mkt123");
+            FormItem form = NewForm("Budi");
+            FollowupItem item = NewFollowup(form);
+            OpenFollowup(form, item);
+            return item;
+        }
+
+        /// <summary>
         /// Logs in as the supervisor and opens the follow-up of the form.
         /// </summary>
         static void OpenAsSupervisor(Session s)
@@ -32,10 +44,7 @@ namespace TodoREST.Tests
         public void AssignGoesToSupervisorWithCopiesAndSupervisorApproves()
         {
             using var s = new Session();
-            s.OpenFormList("mkt", "mkt123");
-            FormItem form = NewForm("Budi");
-            FollowupItem item = NewFollowup(form);
-            OpenFollowup(form, item);
+            FollowupItem item = OpenNewFollowup(s);
             Tap("buttonAssign");
             Assert.Equal("Followup - Assignment", Shown.Title);
             Assert.Equal("spv", ((UserItem)Find<Picker>("pickerToUser").SelectedItem).UserName);
@@ -71,10 +80,7 @@ namespace TodoREST.Tests
         public void SupervisorDeclinesAndOwnerCancels()
         {
             using var s = new Session();
-            s.OpenFormList("mkt", "mkt123");
-            FormItem form = NewForm("Budi");
-            FollowupItem item = NewFollowup(form);
-            OpenFollowup(form, item);
+            FollowupItem item = OpenNewFollowup(s);
             Tap("buttonAssign");
             Tap("buttonAction");
 
@@ -160,10 +166,7 @@ namespace TodoREST.Tests
         public void ReserveNeedsApprovalADeadlineNotPassedAndAFreeUnit()
         {
             using var s = new Session();
-            s.OpenFormList("mkt", "mkt123");
-            FormItem form = NewForm("Budi");
-            FollowupItem item = NewFollowup(form);
-            OpenFollowup(form, item);
+            FollowupItem item = OpenNewFollowup(s);
             Tap("buttonReserve");
             Assert.Equal("Reserve|Tidak bisa di-reserve karena belum di-Approve", LastAlert);
 
