@@ -29,7 +29,7 @@ namespace TodoREST.Phone
         public static Queue<bool> AlertAnswers = new Queue<bool>();
 
         // Where Application.Properties are kept between App instances.
-        public static string PropertiesPath => Path.Combine(
+        static string PropertiesPath => Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TodoREST.properties.json");
 
         static readonly TimeSpan IdleTimeout = TimeSpan.FromSeconds(30);

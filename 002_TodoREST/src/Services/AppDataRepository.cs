@@ -123,7 +123,12 @@ namespace TodoREST.Services
 
         public Task UpdateLastAppSyncAsync(string userId)
         {
-            return Run(() => SendAsync<object>(HttpMethod.Put, $"{RestUrlControllerType.users}/{userId}/appsync"));
+            return Run(() => PutLastAppSyncAsync(userId));
+        }
+
+        Task PutLastAppSyncAsync(string userId)
+        {
+            return SendAsync<object>(HttpMethod.Put, $"{RestUrlControllerType.users}/{userId}/appsync");
         }
 
         public Task<DateTime> GetServerTime()
@@ -196,18 +201,11 @@ namespace TodoREST.Services
                 switch (mode)
                 {
                     case SyncDBMode.SyncFromServer:
-                        string userId = App.GetCurrentUserId();
                         await UploadAsync();
                         ClearLocalData();
-                        await FetchProjectsAsync(userId);
-                        await FetchListContentsAsync();
-                        await FetchUsersAsync();
-                        await FetchPriceListAsync();
-                        await FetchStocksAsync();
-                        await FetchSettingsAsync();
+                        await FetchUpdatesAsync(1 | 2 | 4 | 8 | 32);
                         await FetchAllAsync<UserAttendanceDB>(RestUrlControllerType.userattendances, database.DeleteAllUserAttendanceAsync, database.SaveUserAttendanceAsync);
                         await FetchFormsAsync();
-                        await SendAsync<object>(HttpMethod.Put, $"{RestUrlControllerType.users}/{userId}/appsync");
                         break;
                     case SyncDBMode.SyncToServer:
                         await UploadAsync();
@@ -257,23 +255,30 @@ namespace TodoREST.Services
         public void UpdateAllData(Dictionary<string, int> updateList)
         {
             int updateCode = updateList.Values.Aggregate(0, (all, code) => all | code);
-            Task.Run(() => Run(async () =>
+            Task.Run(() => Run(() => FetchUpdatesAsync(updateCode))).Wait();
+        }
+
+        /// <summary>
+        /// Fetches the data of the update-code bits (1 stock, 2 price, 4 users, 8 project list and
+        /// list content, 32 settings), then tells the server that the user is in step.
+        /// </summary>
+        async Task FetchUpdatesAsync(int updateCode)
+        {
+            string userId = App.GetCurrentUserId();
+            if ((updateCode & 8) > 0)
             {
-                if ((updateCode & 8) > 0)
-                {
-                    await FetchProjectsAsync(App.GetCurrentUserId());
-                    await FetchListContentsAsync();
-                }
-                if ((updateCode & 2) > 0)
-                    await FetchPriceListAsync();
-                if ((updateCode & 4) > 0)
-                    await FetchUsersAsync();
-                if ((updateCode & 1) > 0)
-                    await FetchStocksAsync();
-                if ((updateCode & 32) > 0)
-                    await FetchSettingsAsync();
-                await SendAsync<object>(HttpMethod.Put, $"{RestUrlControllerType.users}/{App.GetCurrentUserId()}/appsync");
-            })).Wait();
+                await FetchProjectsAsync(userId);
+                await FetchListContentsAsync();
+            }
+            if ((updateCode & 2) > 0)
+                await FetchPriceListAsync();
+            if ((updateCode & 4) > 0)
+                await FetchUsersAsync();
+            if ((updateCode & 1) > 0)
+                await FetchStocksAsync();
+            if ((updateCode & 32) > 0)
+                await FetchSettingsAsync();
+            await PutLastAppSyncAsync(userId);
         }
 
         /// <summary>
