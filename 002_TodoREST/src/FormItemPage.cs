@@ -22,10 +22,17 @@ namespace TodoREST
 
         async void Init()
         {
-            // Init is async void and started from the constructor, so the constructor returns
-            // before the pickers are filled and any exception here is not caught by the caller.
-            pickerCustRegion.ItemsSource = await App.AppDataRepository.GetRegionsAsync(projectID.ToString());
-            pickerSumber.ItemsSource = await App.AppDataRepository.GetFormSourcesAsync(projectID.ToString());
+            // Init is async void and started from the constructor, so the pickers get their lists
+            // after the caller has bound the form, and any exception here is not caught by the
+            // caller. A new list clears a picker's selection, so the form is unbound meanwhile
+            // (keeping its region and source) and bound again to select them.
+            var regions = await App.AppDataRepository.GetRegionsAsync(projectID.ToString());
+            var sources = await App.AppDataRepository.GetFormSourcesAsync(projectID.ToString());
+            object formItem = BindingContext;
+            BindingContext = null;
+            pickerCustRegion.ItemsSource = regions;
+            pickerSumber.ItemsSource = sources;
+            BindingContext = formItem;
 
             // Createing Click event to label and image
             labelBase.GestureRecognizers.Add(new TapGestureRecognizer() { Command = new Command(() => OnLabelClicked()) });

@@ -14,8 +14,16 @@ namespace TodoREST
 
         async void OnItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
-            var page = new UserAttendanceItemPage(false) { BindingContext = e.SelectedItem as UserAttendanceItem };
+            var item = e.SelectedItem as UserAttendanceItem;
+            // The event also fires when the selection is cleared, giving a null item.
+            if (item == null)
+            {
+                return;
+            }
+            var page = new UserAttendanceItemPage(false) { BindingContext = item };
             await Navigation.PushAsync(page);
+            // Cleared, so that the same record can be tapped again after Back.
+            listView.SelectedItem = null;
         }
     }
 }

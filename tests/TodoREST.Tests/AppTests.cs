@@ -34,6 +34,12 @@ namespace TodoREST.Tests
             Type("serverUrlEntry", "ftp://host/");
             Tap("loginButton");
             Assert.Equal("Invalid Server Url|ftp://host/", LastAlert);
+            // the app's routes go under the typed URL's path, and a missing one is an error
+            Type("serverUrlEntry", s.Url + "nothere");
+            Type("usernameEntry", "mkt");
+            Type("passwordEntry", "mkt123");
+            Tap("loginButton");
+            Assert.Equal("Error|NotFound", LastAlert);
             Type("serverUrlEntry", s.Url);
             Type("usernameEntry", "mkt");
             Type("passwordEntry", "wrong");

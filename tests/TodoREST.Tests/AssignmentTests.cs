@@ -151,6 +151,8 @@ namespace TodoREST.Tests
             Assert.Equal("Data is saved|", LastAlert);
             Assert.IsType<FollowupItemPage>(Shown);
             Assert.Equal("UNRESERVE", Find<Button>("buttonReserve").Text);
+            // the reserve route takes only the unit, date and amount: the follow-up still waits for upload
+            Do(async () => Assert.Equal(1, (await App.AppDataRepository.GetFollowupAsync(item.FollowupId.ToString())).IsSync));
             Assert.Equal(6, (int)s.Get("mkt", "mkt123", $"followups/{item.FollowupId}")["Status"]);
             Assert.Equal(1, (int)s.Get("mkt", "mkt123", $"stocks/{P1}/A-01")["Status"]);
 
@@ -160,6 +162,20 @@ namespace TodoREST.Tests
             Assert.IsType<FormListPage>(Shown);
             Assert.Equal(3, (int)s.Get("mkt", "mkt123", $"followups/{item.FollowupId}")["Status"]);
             Assert.Equal(0, (int)s.Get("mkt", "mkt123", $"stocks/{P1}/A-01")["Status"]);
+        }
+
+        [Fact]
+        public void OpeningKeepsAStatusThatWaitsForUpload()
+        {
+            using var s = new Session();
+            s.OpenFormList("mkt", "mkt123");
+            FormItem form = NewForm("Budi");
+            FollowupItem item = NewFollowup(form);
+            item.Status = 2;
+            item.IsSync = 1;
+            Do(() => App.AppDataRepository.SaveFollowupAsync(item));
+            OpenFollowup(form, item);
+            Do(async () => Assert.Equal(2, (await App.AppDataRepository.GetFollowupAsync(item.FollowupId.ToString())).Status));
         }
 
         [Fact]

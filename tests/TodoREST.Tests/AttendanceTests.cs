@@ -62,6 +62,9 @@ namespace TodoREST.Tests
             Select("listView", x => true);
             Assert.Equal("Serpong", ((UserAttendanceItem)Shown.BindingContext).JamTempat);
             Assert.Equal("CHECK IN", Find<Label>("labelCheck").Text);
+            Phone.Run(() => Shown.Navigation.PopAsync());
+            Select("listView", x => true);
+            Assert.IsType<UserAttendanceItemPage>(Shown);
 
             Phone.Run(() => Shown.Navigation.PopToRootAsync());
             Tap("buttonCheckOut");

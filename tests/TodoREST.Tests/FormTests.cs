@@ -40,6 +40,11 @@ namespace TodoREST.Tests
             Do(async () => Assert.Equal(1, (await App.AppDataRepository.GetActualStockAsync(P1.ToString(), "A-02")).Status));
             Do(async () => Assert.Equal(1, (await App.AppDataRepository.GetStockListAsync(P1.ToString())).Single(x => x.kode == "A-02").Status));
 
+            // after a restart the follow-ups read here stay read, one new to the phone is unread
+            s.Send(HttpMethod.Post, "mkt", "mkt123", "followups", new FollowupItem { FollowupId = Guid.NewGuid(), FormId = budi.FormId, CreatedDate = DateTime.Today }.ToDB());
+            s.OpenFormList("mkt", "mkt123");
+            Assert.Equal(new[] { 1, 1 }, Items("listView").Cast<FormItem>().OrderBy(x => x.CustName).Select(x => x.UnreadTaskCount));
+
             s.OpenFormList("spv", "spv123");
             Assert.False(Find<ToolbarItem>("toolbarAddItem").IsEnabled);
         }
@@ -131,11 +136,16 @@ namespace TodoREST.Tests
             // an edited form stays open
             Tap("buttonRefresh");
             Select("listView", x => ((FormItem)x).CustName == "Budi");
+            Assert.Equal("Tangerang", Find<Picker>("pickerCustRegion").SelectedItem);
+            Assert.Equal("Brosur", Find<Picker>("pickerSumber").SelectedItem);
             Type("entryCustTelp", "0811");
             Tap("buttonSave");
             Assert.Equal("Data is saved|", LastAlert);
             Assert.IsType<FormItemPage>(Shown);
-            Assert.Equal("0811", (string)s.Get("mkt", "mkt123", "forms").Single()["CustTelp"]);
+            form = s.Get("mkt", "mkt123", "forms").Single();
+            Assert.Equal("0811", (string)form["CustTelp"]);
+            Assert.Equal("Tangerang", (string)form["CustRegion"]);
+            Assert.Equal("Brosur", (string)form["Sumber"]);
         }
 
         [Fact]

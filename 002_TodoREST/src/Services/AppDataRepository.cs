@@ -76,11 +76,12 @@ namespace TodoREST.Services
 
         /// <summary>
         /// A failed request throws with the server's message, or with the status name (such as
-        /// "Unauthorized") when it sent none; a GET of a missing row gives the default.
+        /// "Unauthorized") when it sent none; with missingIsDefault a GET of a missing row gives
+        /// the default. The path goes under the server URL as it was typed.
         /// </summary>
-        async Task<T> SendAsync<T>(HttpMethod method, string path, object body = null)
+        async Task<T> SendAsync<T>(HttpMethod method, string path, object body = null, bool missingIsDefault = false)
         {
-            var request = new HttpRequestMessage(method, new Uri(new Uri(App.RestUrl), "api/" + path));
+            var request = new HttpRequestMessage(method, App.RestUrl.TrimEnd('/') + "/api/" + path);
             if (body != null)
             {
                 request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
@@ -88,7 +89,7 @@ namespace TodoREST.Services
 
             HttpResponseMessage response = await client.SendAsync(request);
             string content = await response.Content.ReadAsStringAsync();
-            if (response.StatusCode == HttpStatusCode.NotFound && method == HttpMethod.Get)
+            if (response.StatusCode == HttpStatusCode.NotFound && method == HttpMethod.Get && missingIsDefault)
             {
                 return default(T);
             }
@@ -143,22 +144,22 @@ namespace TodoREST.Services
         {
             return Run(async () =>
             {
-                StockDB row = await SendAsync<StockDB>(HttpMethod.Get, $"{RestUrlControllerType.stocks}/{projectId}/{Uri.EscapeDataString(kode ?? "")}");
+                StockDB row = await SendAsync<StockDB>(HttpMethod.Get, $"{RestUrlControllerType.stocks}/{projectId}/{Uri.EscapeDataString(kode ?? "")}", missingIsDefault: true);
                 return row == null ? null : StockItem.FromDB(row);
             });
         }
 
         /// <summary>
-        /// Takes the server's status of the follow-up into the local copy; gives the follow-up
-        /// only when that status differs from the local one, else null.
+        /// Takes the server's status of the follow-up into the local copy, unless a change of it
+        /// waits for upload; gives the follow-up only when that status was taken, else null.
         /// </summary>
         public Task<FollowupItem> RefreshFollowupStatusAsync(string followupId)
         {
             return Run(async () =>
             {
-                FollowupDB server = await SendAsync<FollowupDB>(HttpMethod.Get, $"{RestUrlControllerType.followups}/{followupId}");
+                FollowupDB server = await SendAsync<FollowupDB>(HttpMethod.Get, $"{RestUrlControllerType.followups}/{followupId}", missingIsDefault: true);
                 FollowupItem local = await database.GetFollowupAsync(followupId);
-                if (server == null || local == null || server.Status == local.Status)
+                if (server == null || local == null || local.IsSync != 0 || server.Status == local.Status)
                 {
                     return null;
                 }
@@ -181,7 +182,6 @@ namespace TodoREST.Services
                 item.Status = row.Status;
                 item.ReserveDate = row.ReserveDate;
                 item.ReserveAmount = row.ReserveAmount;
-                item.IsSync = 0;
                 await SaveFollowupRowAsync(item);
                 return true;
             });
@@ -202,10 +202,11 @@ namespace TodoREST.Services
                 {
                     case SyncDBMode.SyncFromServer:
                         await UploadAsync();
+                        HashSet<Guid> read = await GetReadFollowupIdsAsync();
                         ClearLocalData();
                         await FetchUpdatesAsync(1 | 2 | 4 | 8 | 32);
-                        await FetchAllAsync<UserAttendanceDB>(RestUrlControllerType.userattendances, database.DeleteAllUserAttendanceAsync, database.SaveUserAttendanceAsync);
-                        await FetchFormsAsync();
+                        await FetchAllAsync<UserAttendanceDB>($"{RestUrlControllerType.userattendances}", database.DeleteAllUserAttendanceAsync, database.SaveUserAttendanceAsync);
+                        await FetchFormsAsync(read);
                         break;
                     case SyncDBMode.SyncToServer:
                         await UploadAsync();
@@ -271,13 +272,21 @@ namespace TodoREST.Services
                 await FetchListContentsAsync();
             }
             if ((updateCode & 2) > 0)
+            {
                 await FetchPriceListAsync();
+            }
             if ((updateCode & 4) > 0)
+            {
                 await FetchUsersAsync();
+            }
             if ((updateCode & 1) > 0)
+            {
                 await FetchStocksAsync();
+            }
             if ((updateCode & 32) > 0)
+            {
                 await FetchSettingsAsync();
+            }
             await PutLastAppSyncAsync(userId);
         }
 
@@ -291,9 +300,9 @@ namespace TodoREST.Services
                 database.DeleteAllFormAsync(), database.DeleteAllFollowupAsync(), database.DeleteAllFollowupAssignmentAsync());
         }
 
-        async Task FetchAllAsync<T>(object path, Func<Task<int>> deleteAll, Func<T, Task<int>> save)
+        async Task FetchAllAsync<T>(string path, Func<Task<int>> deleteAll, Func<T, Task<int>> save)
         {
-            List<T> rows = await SendAsync<List<T>>(HttpMethod.Get, path.ToString());
+            List<T> rows = await SendAsync<List<T>>(HttpMethod.Get, path);
             await deleteAll();
             foreach (T row in rows)
             {
@@ -308,22 +317,22 @@ namespace TodoREST.Services
 
         Task FetchListContentsAsync()
         {
-            return FetchAllAsync<ListContentDB>(RestUrlControllerType.listcontents, database.DeleteAllListContentAsync, database.SaveListContentAsync);
+            return FetchAllAsync<ListContentDB>($"{RestUrlControllerType.listcontents}", database.DeleteAllListContentAsync, database.SaveListContentAsync);
         }
 
         Task FetchUsersAsync()
         {
-            return FetchAllAsync<UserDB>(RestUrlControllerType.users, database.DeleteAllUserAsync, database.SaveUserAsync);
+            return FetchAllAsync<UserDB>($"{RestUrlControllerType.users}", database.DeleteAllUserAsync, database.SaveUserAsync);
         }
 
         Task FetchPriceListAsync()
         {
-            return FetchAllAsync<PriceListDB>(RestUrlControllerType.pricelist, database.DeleteAllPriceListAsync, database.SavePriceListAsync);
+            return FetchAllAsync<PriceListDB>($"{RestUrlControllerType.pricelist}", database.DeleteAllPriceListAsync, database.SavePriceListAsync);
         }
 
         Task FetchStocksAsync()
         {
-            return FetchAllAsync<StockDB>(RestUrlControllerType.stocks, database.DeleteAllStockAsync, database.SaveStockAsync);
+            return FetchAllAsync<StockDB>($"{RestUrlControllerType.stocks}", database.DeleteAllStockAsync, database.SaveStockAsync);
         }
 
         async Task FetchSettingsAsync()
@@ -336,10 +345,24 @@ namespace TodoREST.Services
         }
 
         /// <summary>
-        /// Takes the server's forms, follow-ups and assignments into the local copy, except rows
-        /// still waiting for upload; follow-ups new here are unread.
+        /// The follow-ups on this phone that the user has read.
         /// </summary>
-        async Task FetchFormsAsync()
+        async Task<HashSet<Guid>> GetReadFollowupIdsAsync()
+        {
+            var read = new HashSet<Guid>();
+            foreach (FormItem form in await database.GetFormsAsync(null, false, DateTime.MinValue, DateTime.MaxValue.AddDays(-1), null, null, 0))
+            {
+                read.UnionWith((await database.GetFollowupsAsync(form.FormId.ToString(), false)).Where(x => x.IsRead).Select(x => x.FollowupId));
+            }
+            return read;
+        }
+
+        /// <summary>
+        /// Takes the server's forms, follow-ups and assignments into the local copy, except rows
+        /// still waiting for upload; follow-ups new here are unread, but for those read before
+        /// the local copy was cleared.
+        /// </summary>
+        async Task FetchFormsAsync(HashSet<Guid> readBefore = null)
         {
             int newFollowups = 0;
             int newAssignments = 0;
@@ -366,7 +389,7 @@ namespace TodoREST.Services
                 {
                     x.ID = local?.ID ?? 0;
                     x.IsSync = 0;
-                    x.IsRead = local != null && local.IsRead;
+                    x.IsRead = local != null ? local.IsRead : readBefore?.Contains(Guid.Parse(x.FollowupId)) == true;
                     await database.SaveFollowupAsync(x);
                 }
             }
