@@ -1,10 +1,12 @@
 // Stand-in for the phone platform, not the real platform: there is no phone and no Xamarin.Forms
 // platform (Android renderers, Forms.Init) here, so this class does the little that Forms.Init and
-// a renderer do, so the app's pages can run headless in a console and be driven by tests.
+// a renderer do, so the app's pages can run headless in a console, driven by tests or by the
+// user's lines on standard input.
 
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -35,6 +37,10 @@ namespace TodoREST.Phone
         static readonly TimeSpan IdleTimeout = TimeSpan.FromSeconds(30);
         static readonly object AlertSubscriber = new object();
         static readonly Dictionary<Page, Page> ShownChild = new Dictionary<Page, Page>();
+
+        // What the user can act on in the screen last written, numbered from 1: each takes the
+        // text typed after its number, or null for a tap.
+        static readonly List<Action<string>> Targets = new List<Action<string>>();
         static UiLoop loop;
         static Application app;
         static Page shownMain;
@@ -119,16 +125,75 @@ namespace TodoREST.Phone
             WriteScreenIfChanged();
         }
 
-        // Keeps the UI loop going until the process is stopped.
-        public static void RunForever()
+        // What the phone hands to the app from its user: one action a line, read when the app is
+        // idle, then the screen is written again. It ends with the input.
+        //   N          taps thing N of the screen
+        //   N text     types text into thing N (entry, editor), or picks, sets a date (yyyy-MM-dd),
+        //              a time (HH:mm) or a stepper's value
+        //   back       the phone's back button
+        //   no         answers No to the next question (else its accept button is taken)
+        //   notify text  a push message from the notification service
+        public static void RunInput(TextReader input)
         {
             loop.Enter();
-            while (true)
+            for (string line; (line = input.ReadLine()) != null;)
             {
+                if (Console.IsInputRedirected)
+                {
+                    Console.WriteLine("> " + line);
+                }
+                string action = line.Trim();
+                loop.Post(_ => Act(action), null);
+                screenChanged = true;
                 loop.RunUntilIdle(Timeout.InfiniteTimeSpan);
                 WriteScreenIfChanged();
-                loop.WaitForWork();
             }
+        }
+
+        static void Act(string line)
+        {
+            int space = line.IndexOf(' ');
+            string word = space < 0 ? line : line.Substring(0, space);
+            string text = space < 0 ? null : line.Substring(space + 1).Trim();
+            if (line == "back")
+            {
+                app.MainPage?.SendBackButtonPressed();
+            }
+            else if (line == "no")
+            {
+                AlertAnswers.Enqueue(false);
+            }
+            else if (word == "notify" && text != null)
+            {
+                MessagingCenter.Send<object, string>(app, "NotificationMessagingCenterKey", text);
+            }
+            else if (int.TryParse(word, out int number) && number >= 1 && number <= Targets.Count)
+            {
+                try
+                {
+                    Targets[number - 1](text);
+                }
+                catch (Exception e) when (e is FormatException || e is ArgumentNullException)
+                {
+                    Console.WriteLine("[?] " + line + ": " + e.Message);
+                }
+            }
+            else if (line != "")
+            {
+                Console.WriteLine("[?] " + line + ": not an action (N, N text, back, no, notify text)");
+            }
+        }
+
+        static string Number(Action<string> act)
+        {
+            Targets.Add(act);
+            return "#" + Targets.Count + " ";
+        }
+
+        // A disabled view takes no action and gets no number.
+        static string Number(VisualElement view, Action<string> act)
+        {
+            return view.IsEnabled ? Number(act) : "";
         }
 
         static void OnAlert(Page page, AlertArguments args)
@@ -237,75 +302,156 @@ namespace TodoREST.Phone
                 return;
             }
             screenChanged = false;
+            Targets.Clear();
             Console.WriteLine("=== " + page.Title + " ===");
             if (app.MainPage is TabbedPage tabs)
             {
-                Console.WriteLine("tabs: " + string.Join(" | ", tabs.Children.Select(t => t == tabs.CurrentPage ? "*" + t.Title + "*" : t.Title)));
+                Console.WriteLine("tabs: " + string.Join(" | ", tabs.Children.Select(t => Number(_ => tabs.CurrentPage = t) + (t == tabs.CurrentPage ? "*" + t.Title + "*" : t.Title))));
             }
             if (page.ToolbarItems.Count > 0)
             {
-                Console.WriteLine("toolbar: " + string.Join(", ", page.ToolbarItems.Select(t => string.IsNullOrEmpty(t.Text) ? (t.IconImageSource as FileImageSource)?.File : t.Text)));
+                Console.WriteLine("toolbar: " + string.Join(", ", page.ToolbarItems.Select(t => (t.IsEnabled ? Number(_ => ((IMenuItemController)t).Activate()) : "")
+                    + (string.IsNullOrEmpty(t.Text) ? (t.IconImageSource as FileImageSource)?.File : t.Text))));
             }
-            WriteElement(page);
+            var lines = new List<string>();
+            Write(page, lines);
+            lines.ForEach(Console.WriteLine);
         }
 
-        // Labels as text, entries as [text], buttons as (text), pickers as <choice>.
-        static void WriteElement(Element element)
+        // Labels as text, entries as [text] (an empty one as [_placeholder_]), buttons as (text),
+        // pickers as <choice>, images as {file}, a grid's row and a list's row on one line; what
+        // the user can act on gets its number in front, a tapped label with a colour of its own
+        // (a marked day) is written as *text*.
+        static void Write(Element element, List<string> parts)
         {
             if (element is VisualElement visual && !visual.IsVisible)
             {
                 return;
             }
+            var view = element as View;
+            var taps = view?.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
+            string tap = taps?.Count > 0 ? Number(view, _ => taps.ForEach(x => x.SendTapped(view))) : "";
+            int start = parts.Count;
+            bool children = true;
             switch (element)
             {
                 case Label label:
-                    WriteLine(label.FormattedText?.ToString() ?? label.Text);
+                    string content = label.FormattedText?.ToString() ?? label.Text;
+                    Add(parts, tap != "" && label.BackgroundColor != Color.Default ? "*" + content + "*" : content);
                     break;
-                case Entry entry:
-                    string text = entry.Text ?? "";
-                    Console.WriteLine("[" + (entry.IsPassword ? new string('*', text.Length) : text) + "]");
+                case Image image:
+                    Add(parts, (image.Source as FileImageSource)?.File is string file && file != "" ? "{" + file + "}" : null);
                     break;
-                case Editor editor:
-                    Console.WriteLine("[" + editor.Text + "]");
+                case InputView input:
+                    string text = input.Text ?? "";
+                    string placeholder = (input as Entry)?.Placeholder ?? (input as Editor)?.Placeholder;
+                    string shown = text == "" ? (string.IsNullOrEmpty(placeholder) ? "" : "_" + placeholder + "_")
+                        : (input as Entry)?.IsPassword == true ? new string('*', text.Length) : text;
+                    parts.Add(Number(input, x => input.Text = x ?? "") + "[" + shown + "]");
                     break;
                 case Button button:
-                    Console.WriteLine("(" + button.Text + ")");
+                    parts.Add(Number(button, _ => button.SendClicked()) + "(" + (string.IsNullOrEmpty(button.Text) ? (button.ImageSource as FileImageSource)?.File : button.Text) + ")");
+                    break;
+                case ImageButton imageButton:
+                    parts.Add(Number(imageButton, _ => ((IButtonController)imageButton).SendClicked()) + "(" + (imageButton.Source as FileImageSource)?.File + ")");
                     break;
                 case Picker picker:
-                    Console.WriteLine("<" + (picker.SelectedIndex >= 0 ? picker.Items[picker.SelectedIndex] : picker.Title) + ">");
+                    parts.Add(Number(picker, x => Pick(picker, x)) + "<" + (picker.SelectedIndex >= 0 ? picker.Items[picker.SelectedIndex] : picker.Title) + ">");
                     break;
                 case DatePicker date:
-                    Console.WriteLine("<" + date.Date.ToString(date.Format) + ">");
+                    parts.Add(Number(date, x => date.Date = DateTime.ParseExact(x, "yyyy-MM-dd", CultureInfo.InvariantCulture)) + "<" + date.Date.ToString(date.Format) + ">");
                     break;
                 case TimePicker time:
-                    Console.WriteLine("<" + DateTime.Today.Add(time.Time).ToString(time.Format) + ">");
+                    parts.Add(Number(time, x => time.Time = TimeSpan.ParseExact(x, "hh\\:mm", CultureInfo.InvariantCulture)) + "<" + DateTime.Today.Add(time.Time).ToString(time.Format) + ">");
+                    break;
+                case Stepper stepper:
+                    parts.Add(Number(stepper, x => stepper.Value = double.Parse(x, CultureInfo.InvariantCulture)) + "<- " + stepper.Value + " +>");
+                    break;
+                case CheckBox box:
+                    parts.Add(Number(box, _ => box.IsChecked = !box.IsChecked) + (box.IsChecked ? "[x]" : "[ ]"));
+                    break;
+                case Switch toggle:
+                    parts.Add(Number(toggle, _ => toggle.IsToggled = !toggle.IsToggled) + (toggle.IsToggled ? "[on]" : "[off]"));
                     break;
                 case ListView list:
+                    if (list.HeaderElement != null)
+                    {
+                        Write(list.HeaderElement, parts);
+                    }
+                    int index = 0;
                     foreach (Cell cell in list.TemplatedItems)
                     {
+                        int row = index++;
+                        string number = Number(list, _ => list.NotifyRowTapped(row, cell));
+                        var rowParts = new List<string>();
                         if (cell is TextCell textCell)
                         {
-                            WriteLine(textCell.Text);
-                            WriteLine(textCell.Detail);
+                            Add(rowParts, textCell.Text);
+                            Add(rowParts, textCell.Detail);
                         }
                         else if (cell is ViewCell viewCell)
                         {
-                            WriteElement(viewCell.View);
+                            Write(viewCell.View, rowParts);
                         }
+                        parts.Add(number + string.Join("  ", rowParts));
                     }
-                    return;
+                    children = false;
+                    break;
+                case Grid grid:
+                    foreach (var row in grid.Children.GroupBy(Grid.GetRow).OrderBy(x => x.Key))
+                    {
+                        var rowParts = new List<string>();
+                        foreach (View child in row.OrderBy(Grid.GetColumn))
+                        {
+                            Write(child, rowParts);
+                        }
+                        Add(parts, string.Join("  ", rowParts));
+                    }
+                    children = false;
+                    break;
             }
-            foreach (Element child in element.LogicalChildren)
+            if (children)
             {
-                WriteElement(child);
+                foreach (Element child in element.LogicalChildren)
+                {
+                    Write(child, parts);
+                }
+            }
+            if (tap != "")
+            {
+                if (parts.Count > start)
+                {
+                    parts[start] = tap + parts[start];
+                }
+                else
+                {
+                    parts.Add(tap + "-");
+                }
             }
         }
 
-        static void WriteLine(string text)
+        static void Add(List<string> parts, string text)
         {
             if (!string.IsNullOrEmpty(text))
             {
-                Console.WriteLine(text);
+                parts.Add(text);
+            }
+        }
+
+        // A tap opens the picker's list; a text picks the item shown with it.
+        static void Pick(Picker picker, string text)
+        {
+            if (text == null)
+            {
+                Console.WriteLine("choices: " + string.Join(" | ", picker.Items));
+            }
+            else if (picker.Items.Contains(text))
+            {
+                picker.SelectedIndex = picker.Items.IndexOf(text);
+            }
+            else
+            {
+                Console.WriteLine("[?] " + text + ": not one of " + string.Join(" | ", picker.Items));
             }
         }
 
@@ -412,17 +558,6 @@ namespace TodoREST.Phone
                         work = queue.Dequeue();
                     }
                     work.Callback(work.State);
-                }
-            }
-
-            public void WaitForWork()
-            {
-                lock (gate)
-                {
-                    while (queue.Count == 0 && outstanding == 0)
-                    {
-                        Monitor.Wait(gate);
-                    }
                 }
             }
         }

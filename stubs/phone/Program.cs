@@ -5,13 +5,14 @@ namespace TodoREST.Phone
 {
     public static class Program
     {
-        // What the Android head does: Forms.Init, then LoadApplication(new App()).
+        // What the Android head does: Forms.Init, then LoadApplication(new App()); then the
+        // user's taps and typing, read from standard input.
         public static void Main()
         {
             Phone.Install();
             var app = new TodoREST.App();
             Phone.Start(app);
-            Phone.RunForever();
+            Phone.RunInput(System.Console.In);
         }
     }
 }
