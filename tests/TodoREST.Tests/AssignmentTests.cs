@@ -151,8 +151,7 @@ namespace TodoREST.Tests
             Assert.Equal("Data is saved|", LastAlert);
             Assert.IsType<FollowupItemPage>(Shown);
             Assert.Equal("UNRESERVE", Find<Button>("buttonReserve").Text);
-            // the reserve route takes only the unit, date and amount: the follow-up still waits for upload
-            Do(async () => Assert.Equal(1, (await App.AppDataRepository.GetFollowupAsync(item.FollowupId.ToString())).IsSync));
+            Do(async () => Assert.Equal(0, (await App.AppDataRepository.GetFollowupAsync(item.FollowupId.ToString())).IsSync));
             Assert.Equal(6, (int)s.Get("mkt", "mkt123", $"followups/{item.FollowupId}")["Status"]);
             Assert.Equal(1, (int)s.Get("mkt", "mkt123", $"stocks/{P1}/A-01")["Status"]);
 
@@ -160,6 +159,7 @@ namespace TodoREST.Tests
             Tap("buttonReserve");
             Assert.Equal("Data is saved|", LastAlert);
             Assert.IsType<FormListPage>(Shown);
+            Do(async () => Assert.Equal(0, (await App.AppDataRepository.GetFollowupAsync(item.FollowupId.ToString())).IsSync));
             Assert.Equal(3, (int)s.Get("mkt", "mkt123", $"followups/{item.FollowupId}")["Status"]);
             Assert.Equal(0, (int)s.Get("mkt", "mkt123", $"stocks/{P1}/A-01")["Status"]);
         }

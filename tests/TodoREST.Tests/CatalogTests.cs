@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using Xamarin.Forms;
 using Xunit;
@@ -59,6 +61,27 @@ namespace TodoREST.Tests
             var unit = Assert.IsType<StockCompleteItem>(Shown.BindingContext);
             Assert.Equal("T45", unit.type_unit);
             Assert.Equal("Reserved", unit.StatusText);
+        }
+
+        [Fact]
+        public void StockImageOpensTheProjectsPageInThePhonesBrowser()
+        {
+            using var s = new Session();
+            s.OpenFormList("mkt", "mkt123");
+            TextWriter console = Console.Out;
+            var written = new StringWriter();
+            Console.SetOut(written);
+            try
+            {
+                Activate(Shown.ToolbarItems[1]);
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            Assert.Contains($"[browser] {App.RestUrl}/Home/StockImage?projectid={P1}", written.ToString());
+            Activate(Shown.ToolbarItems[0]);
+            Assert.IsType<StockListPage>(Shown);
         }
     }
 }

@@ -171,7 +171,7 @@ namespace TodoREST.Services
 
         /// <summary>
         /// The server reserves the follow-up's unit (or gives it back), and the follow-up takes
-        /// the server's status.
+        /// the server's status and is saved in step with it (IsSync 0).
         /// </summary>
         public Task<bool> ReserveUnitAsync(FollowupItem item, bool reserve)
         {
@@ -182,6 +182,7 @@ namespace TodoREST.Services
                 item.Status = row.Status;
                 item.ReserveDate = row.ReserveDate;
                 item.ReserveAmount = row.ReserveAmount;
+                item.IsSync = 0;
                 await SaveFollowupRowAsync(item);
                 return true;
             });
