@@ -228,10 +228,10 @@ namespace TodoREST
                 {
                     sql += " AND ";
                 }
-                // The minimum interest level is formatted straight into the SQL with the current
-                // culture, so a culture using a comma decimal separator would turn 2.5 into "2,5"
-                // and break the statement.
-                sql += string.Format(" EXISTS (SELECT 1 FROM [FollowupDB] WHERE [FollowupDB].[FormId]=[FormDB].[FormId] AND BobotMinat >= {0} )", OptionalBobotMin);
+                // The minimum interest level goes in as a parameter, so no culture's decimal
+                // separator reaches the SQL.
+                sql += " EXISTS (SELECT 1 FROM [FollowupDB] WHERE [FollowupDB].[FormId]=[FormDB].[FormId] AND BobotMinat >= ? )";
+                args.Add(OptionalBobotMin);
             }
             // The date window applies only when unsynced rows are not requested; unsynced forms
             // are returned regardless of date.
@@ -676,9 +676,9 @@ namespace TodoREST
                 foreach (var x in prices)
                 {
                     // Payment methods are upper-cased before removing duplicates, so "kpr" and
-                    // "KPR" show once; a null cara_bayar throws and ends the list early.
-                    string cara = x.cara_bayar.ToUpper();
-                    if (!result.Contains(cara))
+                    // "KPR" show once; a row with no payment method is passed over.
+                    string cara = x.cara_bayar?.ToUpper();
+                    if (cara != null && !result.Contains(cara))
                     {
                         result.Add(cara);
                     }

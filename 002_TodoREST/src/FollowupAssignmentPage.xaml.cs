@@ -180,6 +180,9 @@ namespace TodoREST
 
                 model.ToUserId = spvUser.UserID;
 
+                // The copies start afresh, as a tap again after a failed save or upload would
+                // otherwise add them a second time.
+                model.CCUsers.Clear();
                 if (mgrUser != null)
                     model.CCUsers.Add(new FollowupAssignmentCCItem() { CCUserId=mgrUser.UserID, CCUserName=mgrUser.UserName });
                 if(directorUser != null)

@@ -65,6 +65,10 @@ namespace TodoREST
         void OnItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
             var item = e.SelectedItem as FollowupItem;
+            if (item == null)
+            {
+                return;
+            }
             // The customer name is copied from the parent form before the detail page opens.
             item.CustomerName = parentFormItem.CustName;
             var todoPage = new FollowupItemPage(projectID, parentFormItem, item, false);

@@ -14,7 +14,7 @@ namespace TodoREST
         Task<List<AppChoiseType>> RefreshPlacePartnerDataAsync();
         Task<List<AppChoiseType>> RefreshCommunicationPartnerDataAsync();
         Task<List<AppChoiseType>> RefreshMediaTypeDataAsync();
-        Task SaveTodoItemAsync(TodoItem item, bool isNewItem);
-        Task DeleteTodoItemAsync(int id);
+        Task<bool> SaveTodoItemAsync(TodoItem item, bool isNewItem);
+        Task<bool> DeleteTodoItemAsync(int id);
     }
 }

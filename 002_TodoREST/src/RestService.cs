@@ -61,13 +61,13 @@ namespace TodoREST
             int project = 0;
             if (Xamarin.Forms.Application.Current.Properties.ContainsKey("Project"))
             {
-                // The stored value must parse as a 16-bit integer (-32768..32767). This runs
-                // outside the try, so a bad value throws to the caller.
-                project = short.Parse(Xamarin.Forms.Application.Current.Properties["Project"].ToString());
+                // The stored value must parse as an integer. This runs outside the try, so a bad
+                // value throws to the caller.
+                project = int.Parse(Xamarin.Forms.Application.Current.Properties["Project"].ToString());
             }
             if (Xamarin.Forms.Application.Current.Properties.ContainsKey("Case"))
             {
-                caseID = short.Parse(Xamarin.Forms.Application.Current.Properties["Case"].ToString());
+                caseID = int.Parse(Xamarin.Forms.Application.Current.Properties["Case"].ToString());
             }
             // Formatted with project, then case. A missing key leaves that value at 0.
             var uri = new Uri(string.Format(Constants.RestUrl,project,caseID));
@@ -99,7 +99,7 @@ namespace TodoREST
             int project = 0;
             if (Xamarin.Forms.Application.Current.Properties.ContainsKey("Project"))
             {
-                project = short.Parse(Xamarin.Forms.Application.Current.Properties["Project"].ToString());
+                project = int.Parse(Xamarin.Forms.Application.Current.Properties["Project"].ToString());
             }
             var uri = new Uri(string.Format(Constants.PlaceUrl, project));
 
@@ -133,7 +133,7 @@ namespace TodoREST
             int project = 0;
             if (Xamarin.Forms.Application.Current.Properties.ContainsKey("Project"))
             {
-                project = short.Parse(Xamarin.Forms.Application.Current.Properties["Project"].ToString());
+                project = int.Parse(Xamarin.Forms.Application.Current.Properties["Project"].ToString());
             }
             var uri = new Uri(string.Format(Constants.PlacePartnerUrl, project));
             try
@@ -164,7 +164,7 @@ namespace TodoREST
             int project = 0;
             if (Xamarin.Forms.Application.Current.Properties.ContainsKey("Project"))
             {
-                project = short.Parse(Xamarin.Forms.Application.Current.Properties["Project"].ToString());
+                project = int.Parse(Xamarin.Forms.Application.Current.Properties["Project"].ToString());
             }
             var uri = new Uri(string.Format(Constants.CommunicationPartnerUrl, project));
             try
@@ -194,7 +194,7 @@ namespace TodoREST
             int project = 0;
             if (Xamarin.Forms.Application.Current.Properties.ContainsKey("Project"))
             {
-                project = short.Parse(Xamarin.Forms.Application.Current.Properties["Project"].ToString());
+                project = int.Parse(Xamarin.Forms.Application.Current.Properties["Project"].ToString());
             }
             var uri = new Uri(string.Format(Constants.MediaTypeUrl, project));
             // Here the list is reset after the URL is built. An invalid project value therefore
@@ -224,19 +224,19 @@ namespace TodoREST
         }
         /// <summary>
         /// Posting and putting use different URLs. New entries go to the collection URL, edits go
-        /// to the entry URL. Failures are neither reported nor retried.
+        /// to the entry URL. A failure gives false and is not retried.
         /// </summary>
-        public async Task SaveTodoItemAsync(TodoItem item, bool isNewItem = false)
+        public async Task<bool> SaveTodoItemAsync(TodoItem item, bool isNewItem = false)
         {
             int caseID = 0;
             int project = 0;
             if (Xamarin.Forms.Application.Current.Properties.ContainsKey("Project"))
             {
-                project = short.Parse(Xamarin.Forms.Application.Current.Properties["Project"].ToString());
+                project = int.Parse(Xamarin.Forms.Application.Current.Properties["Project"].ToString());
             }
             if (Xamarin.Forms.Application.Current.Properties.ContainsKey("Case"))
             {
-                caseID = short.Parse(Xamarin.Forms.Application.Current.Properties["Case"].ToString());
+                caseID = int.Parse(Xamarin.Forms.Application.Current.Properties["Case"].ToString());
             }
             var uri = new Uri(string.Format(Constants.RestUrl, project, caseID));
 
@@ -259,24 +259,26 @@ namespace TodoREST
 
                 if (response.IsSuccessStatusCode)
                 {
+                    return true;
                 }
             }
             catch (Exception ex)
             {
             }
+            return false;
         }
 
-        public async Task DeleteTodoItemAsync(int id)
+        public async Task<bool> DeleteTodoItemAsync(int id)
         {
             int caseID = 0;
             int project = 0;
             if (Xamarin.Forms.Application.Current.Properties.ContainsKey("Project"))
             {
-                project = short.Parse(Xamarin.Forms.Application.Current.Properties["Project"].ToString());
+                project = int.Parse(Xamarin.Forms.Application.Current.Properties["Project"].ToString());
             }
             if (Xamarin.Forms.Application.Current.Properties.ContainsKey("Case"))
             {
-                caseID = short.Parse(Xamarin.Forms.Application.Current.Properties["Case"].ToString());
+                caseID = int.Parse(Xamarin.Forms.Application.Current.Properties["Case"].ToString());
             }
             // Project, case and id in that order, the same as the update URL.
             var uri = new Uri(string.Format(Constants.DeleteUrl, project, caseID, id));
@@ -287,12 +289,14 @@ namespace TodoREST
 
                 if (response.IsSuccessStatusCode)
                 {
+                    return true;
                 }
 
             }
             catch (Exception ex)
             {
             }
+            return false;
         }
     }
 }

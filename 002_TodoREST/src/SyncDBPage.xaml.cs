@@ -100,7 +100,11 @@ namespace TodoREST
                         return;
                     }
 
-                    messageLabel2.Text += " (updated)";
+                    // A row is marked once, however many projects update it.
+                    if (!messageLabel2.Text.EndsWith(" (updated)"))
+                    {
+                        messageLabel2.Text += " (updated)";
+                    }
                 }
                 messageLabel2.FontAttributes = FontAttributes.None;
                 checkImage2.IsVisible = true;
@@ -116,7 +120,10 @@ namespace TodoREST
                         return;
                     }
 
-                    messageLabel3.Text += " (updated)";
+                    if (!messageLabel3.Text.EndsWith(" (updated)"))
+                    {
+                        messageLabel3.Text += " (updated)";
+                    }
                 }
                 messageLabel3.FontAttributes = FontAttributes.None;
                 checkImage3.IsVisible = true;
@@ -132,7 +139,10 @@ namespace TodoREST
                         return;
                     }
 
-                    messageLabel4.Text += " (updated)";
+                    if (!messageLabel4.Text.EndsWith(" (updated)"))
+                    {
+                        messageLabel4.Text += " (updated)";
+                    }
                 }
                 messageLabel4.FontAttributes = FontAttributes.None;
                 checkImage4.IsVisible = true;
@@ -165,8 +175,11 @@ namespace TodoREST
                     settingsIsSync = true;
                 }
 
-                // Appended even when neither step ran, so this row always reads as updated.
-                messageLabel5.Text += " (updated)";
+                // Marked once, and only when list content or settings were synced.
+                if (((updateCode & 8) > 0 || settingsIsSync) && !messageLabel5.Text.EndsWith(" (updated)"))
+                {
+                    messageLabel5.Text += " (updated)";
+                }
                 messageLabel5.FontAttributes = FontAttributes.None;
                 checkImage5.IsVisible = true;
             }

@@ -54,7 +54,7 @@ namespace TodoREST
         /// isNewItem defaults to false, so leaving it out sends an update of an existing entry, not
         /// a new one.
         /// </summary>
-        public Task SaveTaskAsync(TodoItem item, bool isNewItem = false)
+        public Task<bool> SaveTaskAsync(TodoItem item, bool isNewItem = false)
         {
             return restService.SaveTodoItemAsync(item, isNewItem);
         }
@@ -62,7 +62,7 @@ namespace TodoREST
         /// <summary>
         /// Only the id is sent, but item must not be null because its id is read here.
         /// </summary>
-        public Task DeleteTaskAsync(TodoItem item)
+        public Task<bool> DeleteTaskAsync(TodoItem item)
         {
             return restService.DeleteTodoItemAsync(item.id);
         }

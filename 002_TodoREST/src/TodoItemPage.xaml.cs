@@ -100,11 +100,13 @@ namespace TodoREST
 
 			stack1.Children.Add(pickerMediaType);
 
-			// Each level clears everything below it before refilling, so a change higher up never
-			// leaves stale lower pickers or indices. Setting SelectedIndex to -1 before
-			// Items.Clear makes the lower handlers run with -1 and skip their lookup.
+			// Each level clears everything below it, the free-text field included, before
+			// refilling, so a change higher up never leaves stale lower pickers, indices or text.
+			// Setting SelectedIndex to -1 before Items.Clear makes the lower handlers run with -1
+			// and skip their lookup.
 			pickerMediaType.SelectedIndexChanged += (object sender, EventArgs args) =>
 			{
+				stack1.Children.Remove(textFieldMediaType);
 				stack1.Children.Remove(picker2MediaType);
 				stack1.Children.Remove(picker3MediaType);
 				stack1.Children.Remove(picker4MediaType);
@@ -120,9 +122,8 @@ namespace TodoREST
 				if (pickerMediaType.SelectedIndex != -1)
 				{
 					var test = ItemsMediaType.ElementAt(pickerMediaType.SelectedIndex);
-					// A node with children opens the next picker. A leaf shows or hides the
-					// free-text field by allowText, and a null allowText leaves the field as it
-					// was.
+					// A node with children opens the next picker. A leaf shows the free-text
+					// field when allowText is true; false or null leaves it hidden.
 					if (test.children.Length != 0)
 					{
 
@@ -139,9 +140,6 @@ namespace TodoREST
 						{
 							if ((bool)test.allowText)
 							{
-								// The field can be added again without being removed first when
-								// several leaves allow text. The Contains checks at save time only
-								// ask whether it is present.
 								stack1.Children.Add(textFieldMediaType);
 							}
 							else
@@ -155,6 +153,7 @@ namespace TodoREST
 
 			picker2MediaType.SelectedIndexChanged += (object sender, EventArgs args) =>
 			{
+				stack1.Children.Remove(textFieldMediaType);
 				stack1.Children.Remove(picker3MediaType);
 				stack1.Children.Remove(picker4MediaType);
 
@@ -197,6 +196,7 @@ namespace TodoREST
 
 			picker3MediaType.SelectedIndexChanged += (object sender, EventArgs args) =>
 			{
+				stack1.Children.Remove(textFieldMediaType);
 				stack1.Children.Remove(picker4MediaType);
 
 				picker4MediaType.SelectedIndex = -1;
@@ -234,6 +234,7 @@ namespace TodoREST
 
 			picker4MediaType.SelectedIndexChanged += (object sender, EventArgs args) =>
 			{
+				stack1.Children.Remove(textFieldMediaType);
 				if (picker4MediaType.SelectedIndex != -1)
 				{
 					var test = ItemsMediaType.ElementAt(pickerMediaType.SelectedIndex).children.ElementAt(picker2MediaType.SelectedIndex).children.ElementAt(picker3MediaType.SelectedIndex).children.ElementAt(picker4MediaType.SelectedIndex);
@@ -267,6 +268,7 @@ namespace TodoREST
 
 			picker.SelectedIndexChanged += (object sender, EventArgs args) =>
 			{
+				stack2.Children.Remove(textField);
 				stack2.Children.Remove(picker2);
 				stack2.Children.Remove(picker3);
 				stack2.Children.Remove(picker4);
@@ -311,6 +313,7 @@ namespace TodoREST
 
 			picker2.SelectedIndexChanged += (object sender, EventArgs args) =>
 			{
+				stack2.Children.Remove(textField);
 				stack2.Children.Remove(picker3);
 				stack2.Children.Remove(picker4);
 
@@ -351,6 +354,7 @@ namespace TodoREST
 
 			picker3.SelectedIndexChanged += (object sender, EventArgs args) =>
 			{
+				stack2.Children.Remove(textField);
 				stack2.Children.Remove(picker4);
 
 				picker4.SelectedIndex = -1;
@@ -388,6 +392,7 @@ namespace TodoREST
 
 			picker4.SelectedIndexChanged += (object sender, EventArgs args) =>
 			{
+				stack2.Children.Remove(textField);
 				if (picker4.SelectedIndex != -1)
 				{
 					var test = ItemsPlace.ElementAt(picker.SelectedIndex).children.ElementAt(picker2.SelectedIndex).children.ElementAt(picker3.SelectedIndex).children.ElementAt(picker4.SelectedIndex);
@@ -420,6 +425,7 @@ namespace TodoREST
 
 			pickerPartner.SelectedIndexChanged += (object sender, EventArgs args) =>
 			{
+				stack3.Children.Remove(textFieldPartner);
 				stack3.Children.Remove(picker2Partner);
 				stack3.Children.Remove(picker3Partner);
 				stack3.Children.Remove(picker4Partner);
@@ -463,6 +469,7 @@ namespace TodoREST
 
 			picker2Partner.SelectedIndexChanged += (object sender, EventArgs args) =>
 			{
+				stack3.Children.Remove(textFieldPartner);
 				stack3.Children.Remove(picker3Partner);
 				stack3.Children.Remove(picker4Partner);
 
@@ -503,6 +510,7 @@ namespace TodoREST
 
 			picker3Partner.SelectedIndexChanged += (object sender, EventArgs args) =>
 			{
+				stack3.Children.Remove(textFieldPartner);
 				stack3.Children.Remove(picker4Partner);
 
 				picker4Partner.SelectedIndex = -1;
@@ -540,6 +548,7 @@ namespace TodoREST
 
 			picker4Partner.SelectedIndexChanged += (object sender, EventArgs args) =>
 			{
+				stack3.Children.Remove(textFieldPartner);
 				if (picker4Partner.SelectedIndex != -1)
 				{
 					var test = ItemsCommunicationPartner.ElementAt(pickerPartner.SelectedIndex).children.ElementAt(picker2Partner.SelectedIndex).children.ElementAt(picker3Partner.SelectedIndex).children.ElementAt(picker4Partner.SelectedIndex);
@@ -572,6 +581,7 @@ namespace TodoREST
 
 			pickerPartnerPlace.SelectedIndexChanged += (object sender, EventArgs args) =>
 			{
+				stack4.Children.Remove(textFieldPartnerPlace);
 				stack4.Children.Remove(picker2PartnerPlace);
 				stack4.Children.Remove(picker3PartnerPlace);
 				stack4.Children.Remove(picker4PartnerPlace);
@@ -615,6 +625,7 @@ namespace TodoREST
 
 			picker2PartnerPlace.SelectedIndexChanged += (object sender, EventArgs args) =>
 			{
+				stack4.Children.Remove(textFieldPartnerPlace);
 				stack4.Children.Remove(picker3PartnerPlace);
 				stack4.Children.Remove(picker4PartnerPlace);
 
@@ -655,6 +666,7 @@ namespace TodoREST
 
 			picker3PartnerPlace.SelectedIndexChanged += (object sender, EventArgs args) =>
 			{
+				stack4.Children.Remove(textFieldPartnerPlace);
 				stack4.Children.Remove(picker4PartnerPlace);
 
 				picker4PartnerPlace.SelectedIndex = -1;
@@ -692,6 +704,7 @@ namespace TodoREST
 
 			picker4PartnerPlace.SelectedIndexChanged += (object sender, EventArgs args) =>
 			{
+				stack4.Children.Remove(textFieldPartnerPlace);
 				if (picker4PartnerPlace.SelectedIndex != -1)
 				{
 					var test = ItemsPlacePartner.ElementAt(pickerPartnerPlace.SelectedIndex).children.ElementAt(picker2PartnerPlace.SelectedIndex).children.ElementAt(picker3PartnerPlace.SelectedIndex).children.ElementAt(picker4PartnerPlace.SelectedIndex);
@@ -814,6 +827,24 @@ namespace TodoREST
 			// BindingContext is read again here because the constructor runs before the caller
 			// assigns it. The cast in the constructor usually yields null.
 			item = (TodoItem)BindingContext;
+			// The stored texts are filled in whatever choices the item has; each field shows
+			// when its choice's picker reaches a leaf that allows text.
+			if (item.placeText != null)
+			{
+				textField.Text = item.placeText;
+			}
+			if (item.mediaTypeText != null)
+			{
+				textFieldMediaType.Text = item.mediaTypeText;
+			}
+			if (item.placePartnerText != null)
+			{
+				textFieldPartnerPlace.Text = item.placePartnerText;
+			}
+			if (item.communicationPartnerText != null)
+			{
+				textFieldPartner.Text = item.communicationPartnerText;
+			}
 			if(item.placeChoice != null)
 			{
 				// FindParentPlace returns null if the stored id is missing from the loaded lists,
@@ -821,24 +852,6 @@ namespace TodoREST
 				SearchResult sr = FindParentPlace(ItemsPlace, item.placeChoice.id);
 				SearchResult sr2 = null;
 				SearchResult sr3 = null;
-				// The text fields are filled only inside the place branch. If the item has no
-				// place choice, the stored media, partner and partner-place texts are not shown.
-				if (item.placeText != null)
-				{
-					textField.Text = item.placeText;
-				}
-				if (item.mediaTypeText != null)
-				{
-					textFieldMediaType.Text = item.mediaTypeText;
-				}
-				if (item.placePartnerText != null)
-				{
-					textFieldPartnerPlace.Text = item.placePartnerText;
-				}
-				if (item.communicationPartnerText != null)
-				{
-					textFieldPartner.Text = item.communicationPartnerText;
-				}
 				// Each Parent step climbs one level, because FindParentPlace searches the parent's
 				// children for the same stored id. Example: stored choice at depth 3 under A > B >
 				// C gives sr.Parent = A, then sr2.Parent = B, then sr3.Parent = null, so the three
@@ -1183,9 +1196,9 @@ namespace TodoREST
 				item.placeText = null;
 			}
 
-			// The case id comes from Application.Properties["Case"] and is converted to a 16-bit
-			// integer. Values outside the short range throw an OverflowException here.
-			var c = Convert.ToInt16(Application.Current.Properties["Case"]);
+			// The case id comes from Application.Properties["Case"] and is converted to an
+			// integer.
+			var c = Convert.ToInt32(Application.Current.Properties["Case"]);
 			item.@case = new Case { id = c };
 
 			item.content = content.Text;
@@ -1193,10 +1206,16 @@ namespace TodoREST
 			// that end comes after begin.
 			item.begin = startDate.Date.Add(startTime.Time);
 			item.end = endeDate.Date.Add(endeTime.Time);
-			// The page is popped only after the save finishes. If the save throws, this async void
-			// handler lets the exception escape and the page stays open.
-			await App.TodoManager.SaveTaskAsync(item, isNewItem);
-			await Navigation.PopAsync();
+			// The page is popped only after the save succeeds; a failed save is told and the page
+			// stays open with the user's input.
+			if (await App.TodoManager.SaveTaskAsync(item, isNewItem))
+			{
+				await Navigation.PopAsync();
+			}
+			else
+			{
+				await DisplayAlert("Speichern fehlgeschlagen", "", "OK");
+			}
 		}
 
 		async void OnDeleteActivated(object sender2, EventArgs e)
@@ -1209,8 +1228,14 @@ namespace TodoREST
 			else
 			{
 				var todoItem = (TodoItem)BindingContext;
-				await App.TodoManager.DeleteTaskAsync(todoItem);
-				await Navigation.PopAsync();
+				if (await App.TodoManager.DeleteTaskAsync(todoItem))
+				{
+					await Navigation.PopAsync();
+				}
+				else
+				{
+					await DisplayAlert("Löschen fehlgeschlagen", "", "OK");
+				}
 			}
 		}
 

@@ -27,6 +27,10 @@ namespace TodoREST
 
         async void OnItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
+            if (e.SelectedItem == null)
+            {
+                return;
+            }
             await Navigation.PushAsync(new TodoItemPage { BindingContext = e.SelectedItem as TodoItem });
         }
     }

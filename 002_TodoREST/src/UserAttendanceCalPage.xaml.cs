@@ -134,6 +134,11 @@ namespace TodoREST
             {
                 await DisplayAlert(App.ErrorTitle, App.AppDataRepository.LastErrorMsg, "OK");
             }
+            // A move to another month began meanwhile; its own call fills the cells.
+            if (year != currentYear || month != currentMonth)
+            {
+                return;
+            }
 
             //position of the day for the first date
             int firstindex = (int)firstdate.DayOfWeek;

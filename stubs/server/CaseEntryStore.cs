@@ -58,9 +58,10 @@ internal sealed class CaseEntryStore
         }
     }
 
+    // Base64url without padding, as the parts of a JWT are written.
     static string Base64(string text)
     {
-        return Convert.ToBase64String(Encoding.UTF8.GetBytes(text)).TrimEnd('=');
+        return Convert.ToBase64String(Encoding.UTF8.GetBytes(text)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
     }
 
     public IResult IssueToken(JsonObject body)

@@ -49,6 +49,11 @@ namespace TodoREST.Tests
             Assert.Equal("Followup - Assignment", Shown.Title);
             Assert.Equal("spv", ((UserItem)Find<Picker>("pickerToUser").SelectedItem).UserName);
             Type("entryMessage", "Mohon approve");
+            // the server can't be reached, then the user taps again
+            App.RestUrl = s.Url + "nothere/";
+            Tap("buttonAction");
+            Assert.StartsWith("Error|", LastAlert);
+            App.RestUrl = s.Url;
             Tap("buttonAction");
             Assert.Equal("Data is saved|", LastAlert);
             Assert.IsType<FollowupItemPage>(Shown);

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 using Xamarin.Forms;
@@ -75,6 +76,11 @@ namespace TodoREST.Tests
             Assert.Equal("Budi", Names(today.AddMonths(-6), today, 0, "", "081"));
             Assert.Equal("Budi", Names(today.AddMonths(-6), today, 50, "", ""));
             Assert.Equal("", Names(today.AddMonths(-6), today, 100, "", ""));
+            // a comma decimal separator
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("id-ID");
+            Assert.Equal("Budi", Names(today.AddMonths(-6), today, 12.5m, "", ""));
+            CultureInfo.CurrentCulture = culture;
             Assert.Equal("Abud,Budi,Lama", Names(today.AddYears(-2), today, 0, "", ""));
             Assert.Equal("Lama", Names(today.AddYears(-2), today.AddMonths(-6), 0, "", ""));
         }
@@ -157,6 +163,10 @@ namespace TodoREST.Tests
             NewFollowup(form);
             Phone.Run(() => Shown.Navigation.PushAsync(new FollowupListPage(P1, form)));
             Assert.Single(Items("listView"));
+            Select("listView", x => true);
+            Phone.Run(() => Shown.Navigation.PopAsync());
+            Phone.Run(() => Find<ListView>("listView").SelectedItem = null);
+            Assert.IsType<FollowupListPage>(Shown);
 
             Activate(Find<ToolbarItem>("toolbarAddItem"));
             var added = (FollowupItem)Shown.BindingContext;

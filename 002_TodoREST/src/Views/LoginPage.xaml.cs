@@ -28,13 +28,15 @@ namespace TodoREST.Views
         }
 
         /// <summary>
-        /// Reads only the middle, payload segment of the token. The segment is padded to a length
-        /// that is a multiple of 4. For example, length 10 gets (4 - 2) % 4 = 2 '=' characters, and
-        /// length 12 gets none.
+        /// Reads only the middle, payload segment of the token. The segment is base64url, so '-'
+        /// and '_' are turned back into '+' and '/', and it is padded to a length that is a
+        /// multiple of 4. For example, length 10 gets (4 - 2) % 4 = 2 '=' characters, and length
+        /// 12 gets none. A token that can't be read throws to the awaiting caller.
         /// </summary>
-        public async void ReadToken(string encodedString)
+        public async Task ReadToken(string encodedString)
         {
             string[] parts = encodedString.Split('.');
+            parts[1] = parts[1].Replace('-', '+').Replace('_', '/');
             parts[1] += new String('=', (4 - parts[1].Length % 4) % 4);
             Byte[] payload = Convert.FromBase64String(parts[1]);
             var personJson = System.Text.Encoding.UTF8.GetString(payload, 0, payload.Length);
@@ -61,9 +63,9 @@ namespace TodoREST.Views
                 active.IsRunning = true;
                 messageLabel.Text = String.Empty;
 
-                // Convert.ToInt16 throws on non-numeric text or values outside -32768..32767. The
-                // catch below then clears both fields.
-                User user = new User(Convert.ToInt16(usernameEntry.Text), passwordEntry.Text);
+                // Convert.ToInt32 throws on non-numeric text. The catch below then clears both
+                // fields.
+                User user = new User(Convert.ToInt32(usernameEntry.Text), passwordEntry.Text);
                 // Saved before the token request, so the constructor can prefill the case on the
                 // next launch.
                 Xamarin.Forms.Application.Current.Properties["Case"] = user.caseId;
@@ -104,6 +106,7 @@ namespace TodoREST.Views
                 messageLabel.Text = "Login failed";
                 usernameEntry.Text = string.Empty;
                 passwordEntry.Text = string.Empty;
+                active.IsRunning = false;
             }
         }
         //  Get the JWT token for the user that is trying to logIn.
@@ -127,8 +130,10 @@ namespace TodoREST.Views
                     await Xamarin.Forms.Application.Current.SavePropertiesAsync();
                     if (Xamarin.Forms.Application.Current.Properties.ContainsKey("Token"))
                     {
+                        // Valid only once the token has been read, so one that can't be read
+                        // fails the login.
+                        await ReadToken(token);
                         isValid = true;
-                        ReadToken(token);
                     }
                 }
             }
