@@ -53,20 +53,20 @@ namespace TodoREST
                 args = new object[0];
             }
 
-            var List = await database.QueryAsync<ListContentDB>(sql, args);
-            List<string> ListStr = new List<string>();
+            var rows = await database.QueryAsync<ListContentDB>(sql, args);
+            List<string> values = new List<string>();
 
-            foreach (var x in List)
+            foreach (var x in rows)
             {
                 // Returns distinct values only, in query order; the first occurrence of each value
                 // keeps its place.
-                if (!ListStr.Contains(x.Value))
+                if (!values.Contains(x.Value))
                 {
-                    ListStr.Add(x.Value); 
+                    values.Add(x.Value); 
                 }
             }
 
-            return ListStr;
+            return values;
         }
         /// <summary>
         /// ID 0 means the row was never stored, so it is inserted; any other ID updates the
@@ -119,11 +119,11 @@ namespace TodoREST
             sql += " ORDER BY [TanggalYear],[TanggalBulan],[JamAbsen2],[JamAbsen1]";
 
 
-            List<UserAttendanceDB> users = await database.QueryAsync<UserAttendanceDB>(sql, UserId);
+            List<UserAttendanceDB> attendances = await database.QueryAsync<UserAttendanceDB>(sql, UserId);
 
             ObservableCollection<UserAttendanceItem> result = new ObservableCollection<UserAttendanceItem>();
 
-            foreach (UserAttendanceDB x in users)
+            foreach (UserAttendanceDB x in attendances)
             {
                 result.Add(UserAttendanceItem.FromDB(x));
             }

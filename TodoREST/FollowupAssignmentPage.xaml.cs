@@ -156,20 +156,20 @@ namespace TodoREST
 
             if (assignmentAction == 1)
             {
-                UserItem spvUser = GetSelectedUserId(pickerToUser);
+                UserItem spvUser = GetSelectedUser(pickerToUser);
                 if (spvUser == null)
                 {
                     await DisplayAlert("", "Pilih supervisor yang akan dituju", "OK");
                     return;
                 }
 
-                UserItem mgrUser = GetSelectedUserId(pickerToUserCC1);
+                UserItem mgrUser = GetSelectedUser(pickerToUserCC1);
                 // A manager who is also the supervisor is dropped so the same user never receives
                 // both the assignment and a copy.
                 if (mgrUser != null && spvUser.UserID == mgrUser.UserID)
                     mgrUser = null;
 
-                UserItem directorUser = GetSelectedUserId(pickerToUserCC2);
+                UserItem directorUser = GetSelectedUser(pickerToUserCC2);
                 if (directorUser != null)
                 {
                     // The director copy is dropped when it repeats the supervisor or the kept
@@ -272,7 +272,7 @@ namespace TodoREST
         /// <summary>
         /// Returns null when nothing is picked or the item isn't a UserItem.
         /// </summary>
-        private UserItem GetSelectedUserId(Picker picker)
+        private UserItem GetSelectedUser(Picker picker)
         {
             if (picker.SelectedItem == null)
                 return null;

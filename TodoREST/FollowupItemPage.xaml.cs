@@ -17,15 +17,15 @@ namespace TodoREST
         bool isRequestActionExpanded;
         bool onInit;
 
-        ObservableCollection<decimal> aep;
+        ObservableCollection<decimal> bobotMinatList;
         public ObservableCollection<decimal> BobotMinatList
         {
-            get => aep;
+            get => bobotMinatList;
             set
             {
-                if (object.Equals(aep, value))
+                if (object.Equals(bobotMinatList, value))
                     return;
-                aep = value;
+                bobotMinatList = value;
                 OnPropertyChanged();
             }
         }
@@ -355,13 +355,13 @@ namespace TodoREST
             if (onInit)
                 return;
 
-            var rab = (FollowupItem)base.BindingContext;
+            var item = (FollowupItem)base.BindingContext;
             if (pickerBobotMinat.SelectedItem != null)
             {
                 var bobotMinatText = pickerBobotMinat.SelectedItem.ToString();
-                rab.BobotMinat = Decimal.Parse(bobotMinatText);
+                item.BobotMinat = Decimal.Parse(bobotMinatText);
             }
-            else rab.BobotMinat = 0;
+            else item.BobotMinat = 0;
         }
 
         List<int> GetJumlahCicilanList()
@@ -616,8 +616,8 @@ namespace TodoREST
                 LastFollowupAssignmentId = lastAssignment != null ? lastAssignment.FollowupAssignmentId : Guid.Empty
             };
 
-            var parentPage = new FollowupAssignmentPage(parentFormItem, item, currentRequest);
-            await Navigation.PushAsync(parentPage);
+            var assignmentPage = new FollowupAssignmentPage(parentFormItem, item, currentRequest);
+            await Navigation.PushAsync(assignmentPage);
         }
 
         void OnLabelDataUnitClicked()

@@ -57,8 +57,8 @@ namespace TodoREST
             // the form's current highest.
             FollowupItem newItem = new FollowupItem { FollowupId = Guid.NewGuid(), FormId = parentFormItem.FormId, Status = 0, CreatedDate = DateTime.Today, IsSync = 1 ,Priority = (byte)(nextPriority+1),
                 CustomerName = parentFormItem.CustName};
-            var todoPage = new FollowupItemPage(projectID, parentFormItem, newItem, true);
-            await Navigation.PushAsync(todoPage);
+            var followupPage = new FollowupItemPage(projectID, parentFormItem, newItem, true);
+            await Navigation.PushAsync(followupPage);
 
         }
 
@@ -71,8 +71,8 @@ namespace TodoREST
             }
             // The customer name is copied from the parent form before the detail page opens.
             item.CustomerName = parentFormItem.CustName;
-            var todoPage = new FollowupItemPage(projectID, parentFormItem, item, false);
-            Navigation.PushAsync(todoPage);
+            var followupPage = new FollowupItemPage(projectID, parentFormItem, item, false);
+            Navigation.PushAsync(followupPage);
         }
 
         async void ButtonCopy_Clicked(object sender, EventArgs e)
@@ -92,11 +92,11 @@ namespace TodoREST
                 item = button.CommandParameter as FollowupItem;
             }
 
-            var confirmDel = await DisplayAlert("Copy Followup", "Apakah anda ingin menggandakan followup ini ?", "Yes", "No");
+            var confirmCopy = await DisplayAlert("Copy Followup", "Apakah anda ingin menggandakan followup ini ?", "Yes", "No");
 
             // The prompt is shown even when item is null; the copy only proceeds when both the
             // item was found and the user confirmed.
-            if (item != null & confirmDel)
+            if (item != null & confirmCopy)
             {
                 var nextPriority = await App.AppDataRepository.GetLastFollowupPriorityAsync(parentFormItem.FormId.ToString());
                 FollowupItem newitem = item.Clone();
@@ -108,8 +108,8 @@ namespace TodoREST
                 {
                     newitem.CustomerName = parentFormItem.CustName;
                 }
-                var todoPage = new FollowupItemPage(projectID, parentFormItem, newitem, true);
-                await Navigation.PushAsync(todoPage);
+                var followupPage = new FollowupItemPage(projectID, parentFormItem, newitem, true);
+                await Navigation.PushAsync(followupPage);
             }
         }
     }

@@ -113,17 +113,17 @@ namespace TodoREST
 
         void OnAddItemClicked(object sender, EventArgs e)
         {
-            var item1 = new FormItem();
-            item1.FormId = Guid.NewGuid();
-            item1.ProjectId = ProjectID;
+            var item = new FormItem();
+            item.FormId = Guid.NewGuid();
+            item.ProjectId = ProjectID;
             // Throws if the current user id is not a valid GUID string.
-            item1.MarketingUserId = Guid.Parse(App.GetCurrentUserId());
-            item1.Tanggal = DateTime.Today;
-            item1.IsSync = 1;
+            item.MarketingUserId = Guid.Parse(App.GetCurrentUserId());
+            item.Tanggal = DateTime.Today;
+            item.IsSync = 1;
 
             var nextPage = new FormItemPage(ProjectID, true)
             {
-                BindingContext = item1
+                BindingContext = item
             };
             Navigation.PushAsync(nextPage);
         }

@@ -253,8 +253,8 @@ namespace TodoREST
                 else
                 {
                     // Formatted with project, case and item id in that order.
-                    var uri2 = new Uri(string.Format(Constants.UpdateUrl, project, caseID,item.id));
-                    response = await client.PutAsync(uri2, content);
+                    var updateUri = new Uri(string.Format(Constants.UpdateUrl, project, caseID,item.id));
+                    response = await client.PutAsync(updateUri, content);
                 }
 
                 if (response.IsSuccessStatusCode)

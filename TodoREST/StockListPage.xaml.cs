@@ -41,7 +41,7 @@ namespace TodoREST
 			var list = new ObservableCollection<StockItem>();
 			int nAvailable = 0;
 			int nReserved = 0;
-			int nRsvApr = 0;
+			int nReservedApproved = 0;
 			int nSpr = 0;
 			int nUnavailable = 0;
 			
@@ -50,43 +50,43 @@ namespace TodoREST
 			var stockItems = await App.AppDataRepository.GetStockListAsync(projectId);
 			// Counts include unchecked statuses so each label shows its total even when hidden.
 			// Items with any other status are neither counted nor listed.
-			foreach (var kode in stockItems)
+			foreach (var stock in stockItems)
 			{
-				if (kode.Status == DataConstants.Status.Stock.Available)
+				if (stock.Status == DataConstants.Status.Stock.Available)
 				{
 					if (chkStatusAvailable.IsChecked)
-						list.Add(kode);
+						list.Add(stock);
 					++nAvailable;
 				}
-				else if (kode.Status == DataConstants.Status.Stock.Reserved)
+				else if (stock.Status == DataConstants.Status.Stock.Reserved)
 				{
 					if (chkStatusReserved.IsChecked)
-						list.Add(kode);
+						list.Add(stock);
 					++nReserved;
 				}
-				else if (kode.Status == DataConstants.Status.Stock.ReservedApproved)
+				else if (stock.Status == DataConstants.Status.Stock.ReservedApproved)
 				{
 					if (chkStatusReservedApproved.IsChecked)
-						list.Add(kode);
-					++nRsvApr;
+						list.Add(stock);
+					++nReservedApproved;
 				}
-				else if (kode.Status == DataConstants.Status.Stock.SPR)
+				else if (stock.Status == DataConstants.Status.Stock.SPR)
 				{
 					if (chkStatusSPR.IsChecked)
-						list.Add(kode);
+						list.Add(stock);
 					++nSpr;
 				}
-				else if (kode.Status == DataConstants.Status.Stock.Unavailable)
+				else if (stock.Status == DataConstants.Status.Stock.Unavailable)
 				{
 					if (chkStatusUnavailable.IsChecked)
-						list.Add(kode);
+						list.Add(stock);
 					++nUnavailable;
 				}
 			}
 			
 			lblStatusAvailable.Text = $"{Constants.GetStockStatusText(DataConstants.Status.Stock.Available)} ({nAvailable})";
 			lblStatusReserved.Text = $"{Constants.GetStockStatusText(DataConstants.Status.Stock.Reserved)} ({nReserved})";
-			lblStatusReservedApproved.Text = $"{Constants.GetStockStatusText(DataConstants.Status.Stock.ReservedApproved)} ({nRsvApr})";
+			lblStatusReservedApproved.Text = $"{Constants.GetStockStatusText(DataConstants.Status.Stock.ReservedApproved)} ({nReservedApproved})";
 			lblStatusSPR.Text = $"{Constants.GetStockStatusText(DataConstants.Status.Stock.SPR)} ({nSpr})";
 			lblStatusUnavailable.Text = $"{Constants.GetStockStatusText(DataConstants.Status.Stock.Unavailable)} ({nUnavailable})";
 			

@@ -38,9 +38,9 @@ namespace TodoREST
             bool settingsIsSync = false;
 
             //get the project names and sync items to device
-            foreach (KeyValuePair<string, int> valuelist in updatelist)
+            foreach (KeyValuePair<string, int> projectUpdate in updatelist)
             {
-                ProjectItem projectItem = await App.AppDataRepository.GetProjectAsync(valuelist.Key);
+                ProjectItem projectItem = await App.AppDataRepository.GetProjectAsync(projectUpdate.Key);
                 if (projectItem != null)
                 {
                     projectNameLabel.Text = projectItem.ProjectName;
@@ -64,7 +64,7 @@ namespace TodoREST
 
                 // For example, a code of 10 (8 + 2) syncs the project list, price list and list
                 // content, but not stock, users or settings.
-                int updateCode = valuelist.Value;
+                int updateCode = projectUpdate.Value;
 
                 //project
                 messageLabel1.FontAttributes = FontAttributes.Bold;

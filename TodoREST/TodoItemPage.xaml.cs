@@ -121,13 +121,13 @@ namespace TodoREST
 
 				if (pickerMediaType.SelectedIndex != -1)
 				{
-					var test = ItemsMediaType.ElementAt(pickerMediaType.SelectedIndex);
+					var choice = ItemsMediaType.ElementAt(pickerMediaType.SelectedIndex);
 					// A node with children opens the next picker. A leaf shows the free-text
 					// field when allowText is true; false or null leaves it hidden.
-					if (test.children.Length != 0)
+					if (choice.children.Length != 0)
 					{
 
-						foreach (var i in test.children)
+						foreach (var i in choice.children)
 						{
 							picker2MediaType.Items.Add(i.label);
 						}
@@ -136,9 +136,9 @@ namespace TodoREST
 					}
 					else
 					{
-						if (test.allowText != null)
+						if (choice.allowText != null)
 						{
-							if ((bool)test.allowText)
+							if ((bool)choice.allowText)
 							{
 								stack1.Children.Add(textFieldMediaType);
 							}
@@ -167,10 +167,10 @@ namespace TodoREST
 				{
 					// The lookup walks from the top picker's current index. This is only valid
 					// while every upper picker has a selection, which the cascade keeps.
-					var test = ItemsMediaType.ElementAt(pickerMediaType.SelectedIndex).children.ElementAt(picker2MediaType.SelectedIndex);
-					if (test.children.Length != 0)
+					var choice = ItemsMediaType.ElementAt(pickerMediaType.SelectedIndex).children.ElementAt(picker2MediaType.SelectedIndex);
+					if (choice.children.Length != 0)
 					{
-						foreach (var i in test.children)
+						foreach (var i in choice.children)
 						{
 							picker3MediaType.Items.Add(i.label);
 						}
@@ -179,9 +179,9 @@ namespace TodoREST
 					}
 					else
 					{
-						if (test.allowText != null)
+						if (choice.allowText != null)
 						{
-							if ((bool)test.allowText)
+							if ((bool)choice.allowText)
 							{
 								stack1.Children.Add(textFieldMediaType);
 							}
@@ -205,10 +205,10 @@ namespace TodoREST
 
 				if (picker3MediaType.SelectedIndex != -1)
 				{
-					var test = ItemsMediaType.ElementAt(pickerMediaType.SelectedIndex).children.ElementAt(picker2MediaType.SelectedIndex).children.ElementAt(picker3MediaType.SelectedIndex);
-					if (test.children.Length != 0)
+					var choice = ItemsMediaType.ElementAt(pickerMediaType.SelectedIndex).children.ElementAt(picker2MediaType.SelectedIndex).children.ElementAt(picker3MediaType.SelectedIndex);
+					if (choice.children.Length != 0)
 					{
-						foreach (var i in test.children)
+						foreach (var i in choice.children)
 						{
 							picker4MediaType.Items.Add(i.label);
 						}
@@ -217,9 +217,9 @@ namespace TodoREST
 					}
 					else
 					{
-						if (test.allowText != null)
+						if (choice.allowText != null)
 						{
-							if ((bool)test.allowText)
+							if ((bool)choice.allowText)
 							{
 								stack1.Children.Add(textFieldMediaType);
 							}
@@ -237,14 +237,14 @@ namespace TodoREST
 				stack1.Children.Remove(textFieldMediaType);
 				if (picker4MediaType.SelectedIndex != -1)
 				{
-					var test = ItemsMediaType.ElementAt(pickerMediaType.SelectedIndex).children.ElementAt(picker2MediaType.SelectedIndex).children.ElementAt(picker3MediaType.SelectedIndex).children.ElementAt(picker4MediaType.SelectedIndex);
+					var choice = ItemsMediaType.ElementAt(pickerMediaType.SelectedIndex).children.ElementAt(picker2MediaType.SelectedIndex).children.ElementAt(picker3MediaType.SelectedIndex).children.ElementAt(picker4MediaType.SelectedIndex);
 					// The fourth level is the deepest one. Children of a fourth-level node are
 					// never offered, so only the leaf case is handled.
-					if (test.children.Length == 0)
+					if (choice.children.Length == 0)
 					{
-						if (test.allowText != null)
+						if (choice.allowText != null)
 						{
-							if ((bool)test.allowText)
+							if ((bool)choice.allowText)
 							{
 								stack1.Children.Add(textFieldMediaType);
 							}
@@ -283,11 +283,11 @@ namespace TodoREST
 
 				if (picker.SelectedIndex != -1)
 				{
-					var test = ItemsPlace.ElementAt(picker.SelectedIndex);
-					if (test.children.Length != 0)
+					var choice = ItemsPlace.ElementAt(picker.SelectedIndex);
+					if (choice.children.Length != 0)
 					{
 
-						foreach (var i in test.children)
+						foreach (var i in choice.children)
 						{
 							picker2.Items.Add(i.label);
 						}
@@ -296,9 +296,9 @@ namespace TodoREST
 					}
 					else
 					{
-						if (test.allowText != null)
+						if (choice.allowText != null)
 						{
-							if ((bool)test.allowText)
+							if ((bool)choice.allowText)
 							{
 								stack2.Children.Add(textField);
 							}
@@ -325,10 +325,10 @@ namespace TodoREST
 
 				if (picker2.SelectedIndex != -1)
 				{
-					var test = ItemsPlace.ElementAt(picker.SelectedIndex).children.ElementAt(picker2.SelectedIndex);
-					if (test.children.Length != 0)
+					var choice = ItemsPlace.ElementAt(picker.SelectedIndex).children.ElementAt(picker2.SelectedIndex);
+					if (choice.children.Length != 0)
 					{
-						foreach (var i in test.children)
+						foreach (var i in choice.children)
 						{
 							picker3.Items.Add(i.label);
 						}
@@ -337,9 +337,9 @@ namespace TodoREST
 					}
 					else
 					{
-						if (test.allowText != null)
+						if (choice.allowText != null)
 						{
-							if ((bool)test.allowText)
+							if ((bool)choice.allowText)
 							{
 								stack2.Children.Add(textField);
 							}
@@ -363,10 +363,10 @@ namespace TodoREST
 
 				if (picker3.SelectedIndex != -1)
 				{
-					var test = ItemsPlace.ElementAt(picker.SelectedIndex).children.ElementAt(picker2.SelectedIndex).children.ElementAt(picker3.SelectedIndex);
-					if (test.children.Length != 0)
+					var choice = ItemsPlace.ElementAt(picker.SelectedIndex).children.ElementAt(picker2.SelectedIndex).children.ElementAt(picker3.SelectedIndex);
+					if (choice.children.Length != 0)
 					{
-						foreach (var i in test.children)
+						foreach (var i in choice.children)
 						{
 							picker4.Items.Add(i.label);
 						}
@@ -375,9 +375,9 @@ namespace TodoREST
 					}
 					else
 					{
-						if (test.allowText != null)
+						if (choice.allowText != null)
 						{
-							if ((bool)test.allowText)
+							if ((bool)choice.allowText)
 							{
 								stack2.Children.Add(textField);
 							}
@@ -395,12 +395,12 @@ namespace TodoREST
 				stack2.Children.Remove(textField);
 				if (picker4.SelectedIndex != -1)
 				{
-					var test = ItemsPlace.ElementAt(picker.SelectedIndex).children.ElementAt(picker2.SelectedIndex).children.ElementAt(picker3.SelectedIndex).children.ElementAt(picker4.SelectedIndex);
-					if (test.children.Length == 0)
+					var choice = ItemsPlace.ElementAt(picker.SelectedIndex).children.ElementAt(picker2.SelectedIndex).children.ElementAt(picker3.SelectedIndex).children.ElementAt(picker4.SelectedIndex);
+					if (choice.children.Length == 0)
 					{
-						if (test.allowText != null)
+						if (choice.allowText != null)
 						{
-							if ((bool)test.allowText)
+							if ((bool)choice.allowText)
 							{
 								stack2.Children.Add(textField);
 							}
@@ -440,10 +440,10 @@ namespace TodoREST
 
 				if (pickerPartner.SelectedIndex != -1)
 				{
-					var test = ItemsCommunicationPartner.ElementAt(pickerPartner.SelectedIndex);
-					if (test.children.Length != 0)
+					var choice = ItemsCommunicationPartner.ElementAt(pickerPartner.SelectedIndex);
+					if (choice.children.Length != 0)
 					{
-						foreach (var i in test.children)
+						foreach (var i in choice.children)
 						{
 							picker2Partner.Items.Add(i.label);
 						}
@@ -452,9 +452,9 @@ namespace TodoREST
 					}
 					else
 					{
-						if (test.allowText != null)
+						if (choice.allowText != null)
 						{
-							if ((bool)test.allowText)
+							if ((bool)choice.allowText)
 							{
 								stack3.Children.Add(textFieldPartner);
 							}
@@ -481,10 +481,10 @@ namespace TodoREST
 
 				if (picker2Partner.SelectedIndex != -1)
 				{
-					var test = ItemsCommunicationPartner.ElementAt(pickerPartner.SelectedIndex).children.ElementAt(picker2Partner.SelectedIndex);
-					if (test.children.Length != 0)
+					var choice = ItemsCommunicationPartner.ElementAt(pickerPartner.SelectedIndex).children.ElementAt(picker2Partner.SelectedIndex);
+					if (choice.children.Length != 0)
 					{
-						foreach (var i in test.children)
+						foreach (var i in choice.children)
 						{
 							picker3Partner.Items.Add(i.label);
 						}
@@ -493,9 +493,9 @@ namespace TodoREST
 					}
 					else
 					{
-						if (test.allowText != null)
+						if (choice.allowText != null)
 						{
-							if ((bool)test.allowText)
+							if ((bool)choice.allowText)
 							{
 								stack3.Children.Add(textFieldPartner);
 							}
@@ -519,10 +519,10 @@ namespace TodoREST
 
 				if (picker3Partner.SelectedIndex != -1)
 				{
-					var test = ItemsCommunicationPartner.ElementAt(pickerPartner.SelectedIndex).children.ElementAt(picker2Partner.SelectedIndex).children.ElementAt(picker3Partner.SelectedIndex);
-					if (test.children.Length != 0)
+					var choice = ItemsCommunicationPartner.ElementAt(pickerPartner.SelectedIndex).children.ElementAt(picker2Partner.SelectedIndex).children.ElementAt(picker3Partner.SelectedIndex);
+					if (choice.children.Length != 0)
 					{
-						foreach (var i in test.children)
+						foreach (var i in choice.children)
 						{
 							picker4Partner.Items.Add(i.label);
 						}
@@ -531,9 +531,9 @@ namespace TodoREST
 					}
 					else
 					{
-						if (test.allowText != null)
+						if (choice.allowText != null)
 						{
-							if ((bool)test.allowText)
+							if ((bool)choice.allowText)
 							{
 								stack3.Children.Add(textFieldPartner);
 							}
@@ -551,12 +551,12 @@ namespace TodoREST
 				stack3.Children.Remove(textFieldPartner);
 				if (picker4Partner.SelectedIndex != -1)
 				{
-					var test = ItemsCommunicationPartner.ElementAt(pickerPartner.SelectedIndex).children.ElementAt(picker2Partner.SelectedIndex).children.ElementAt(picker3Partner.SelectedIndex).children.ElementAt(picker4Partner.SelectedIndex);
-					if (test.children.Length == 0)
+					var choice = ItemsCommunicationPartner.ElementAt(pickerPartner.SelectedIndex).children.ElementAt(picker2Partner.SelectedIndex).children.ElementAt(picker3Partner.SelectedIndex).children.ElementAt(picker4Partner.SelectedIndex);
+					if (choice.children.Length == 0)
 					{
-						if (test.allowText != null)
+						if (choice.allowText != null)
 						{
-							if ((bool)test.allowText)
+							if ((bool)choice.allowText)
 							{
 								stack3.Children.Add(textFieldPartner);
 							}
@@ -596,10 +596,10 @@ namespace TodoREST
 
 				if (pickerPartnerPlace.SelectedIndex != -1)
 				{
-					var test = ItemsPlacePartner.ElementAt(pickerPartnerPlace.SelectedIndex);
-					if (test.children.Length != 0)
+					var choice = ItemsPlacePartner.ElementAt(pickerPartnerPlace.SelectedIndex);
+					if (choice.children.Length != 0)
 					{
-						foreach (var i in test.children)
+						foreach (var i in choice.children)
 						{
 							picker2PartnerPlace.Items.Add(i.label);
 						}
@@ -608,9 +608,9 @@ namespace TodoREST
 					}
 					else
 					{
-						if (test.allowText != null)
+						if (choice.allowText != null)
 						{
-							if ((bool)test.allowText)
+							if ((bool)choice.allowText)
 							{
 								stack4.Children.Add(textFieldPartnerPlace);
 							}
@@ -637,10 +637,10 @@ namespace TodoREST
 
 				if (picker2PartnerPlace.SelectedIndex != -1)
 				{
-					var test = ItemsPlacePartner.ElementAt(pickerPartnerPlace.SelectedIndex).children.ElementAt(picker2PartnerPlace.SelectedIndex);
-					if (test.children.Length != 0)
+					var choice = ItemsPlacePartner.ElementAt(pickerPartnerPlace.SelectedIndex).children.ElementAt(picker2PartnerPlace.SelectedIndex);
+					if (choice.children.Length != 0)
 					{
-						foreach (var i in test.children)
+						foreach (var i in choice.children)
 						{
 							picker3PartnerPlace.Items.Add(i.label);
 						}
@@ -649,9 +649,9 @@ namespace TodoREST
 					}
 					else
 					{
-						if (test.allowText != null)
+						if (choice.allowText != null)
 						{
-							if ((bool)test.allowText)
+							if ((bool)choice.allowText)
 							{
 								stack4.Children.Add(textFieldPartnerPlace);
 							}
@@ -675,10 +675,10 @@ namespace TodoREST
 
 				if (picker3PartnerPlace.SelectedIndex != -1)
 				{
-					var test = ItemsPlacePartner.ElementAt(pickerPartnerPlace.SelectedIndex).children.ElementAt(picker2PartnerPlace.SelectedIndex).children.ElementAt(picker3PartnerPlace.SelectedIndex);
-					if (test.children.Length != 0)
+					var choice = ItemsPlacePartner.ElementAt(pickerPartnerPlace.SelectedIndex).children.ElementAt(picker2PartnerPlace.SelectedIndex).children.ElementAt(picker3PartnerPlace.SelectedIndex);
+					if (choice.children.Length != 0)
 					{
-						foreach (var i in test.children)
+						foreach (var i in choice.children)
 						{
 							picker4PartnerPlace.Items.Add(i.label);
 						}
@@ -687,9 +687,9 @@ namespace TodoREST
 					}
 					else
 					{
-						if (test.allowText != null)
+						if (choice.allowText != null)
 						{
-							if ((bool)test.allowText)
+							if ((bool)choice.allowText)
 							{
 								stack4.Children.Add(textFieldPartnerPlace);
 							}
@@ -707,12 +707,12 @@ namespace TodoREST
 				stack4.Children.Remove(textFieldPartnerPlace);
 				if (picker4PartnerPlace.SelectedIndex != -1)
 				{
-					var test = ItemsPlacePartner.ElementAt(pickerPartnerPlace.SelectedIndex).children.ElementAt(picker2PartnerPlace.SelectedIndex).children.ElementAt(picker3PartnerPlace.SelectedIndex).children.ElementAt(picker4PartnerPlace.SelectedIndex);
-					if (test.children.Length == 0)
+					var choice = ItemsPlacePartner.ElementAt(pickerPartnerPlace.SelectedIndex).children.ElementAt(picker2PartnerPlace.SelectedIndex).children.ElementAt(picker3PartnerPlace.SelectedIndex).children.ElementAt(picker4PartnerPlace.SelectedIndex);
+					if (choice.children.Length == 0)
 					{
-						if (test.allowText != null)
+						if (choice.allowText != null)
 						{
-							if ((bool)test.allowText)
+							if ((bool)choice.allowText)
 							{
 								stack4.Children.Add(textFieldPartnerPlace);
 							}
@@ -759,9 +759,9 @@ namespace TodoREST
 			return null;
 		}
 
-		public SearchResult FindParent(List<AppChoiseType> a, int id)
+		public SearchResult FindParentMediaType(List<AppChoiseType> choices, int id)
 		{
-			foreach (var child in a)
+			foreach (var child in choices)
 			{
 				// The search uses item.mediaTypeChoice.id, not the id parameter. Every call,
 				// including the nested calls from OnBindingContextChanged on a child list, looks
@@ -776,9 +776,9 @@ namespace TodoREST
 			return null;
 		}
 
-		public SearchResult FindParentPlace(List<AppChoiseType> a, int id)
+		public SearchResult FindParentPlace(List<AppChoiseType> choices, int id)
 		{
-			foreach (var child in a)
+			foreach (var child in choices)
 			{
 				// The search uses item.placeChoice.id, not the id parameter, so the result depends
 				// on the bound item and not on what the caller passes.
@@ -791,9 +791,9 @@ namespace TodoREST
 			return null;
 		}
 
-		public SearchResult FindParentPartner(List<AppChoiseType> a, int id)
+		public SearchResult FindParentPartner(List<AppChoiseType> choices, int id)
 		{
-			foreach (var child in a)
+			foreach (var child in choices)
 			{
 				// The search uses item.communicationPartnerChoice.id, not the id parameter. The
 				// bound item must carry a non-null partner choice.
@@ -806,9 +806,9 @@ namespace TodoREST
 			return null;
 		}
 
-		public SearchResult FindParentPlacePartner(List<AppChoiseType> a, int id)
+		public SearchResult FindParentPlacePartner(List<AppChoiseType> choices, int id)
 		{
-			foreach (var child in a)
+			foreach (var child in choices)
 			{
 				// The search uses item.placePartnerChoice.id, not the id parameter. The bound item
 				// must carry a non-null partner place choice.
@@ -898,15 +898,15 @@ namespace TodoREST
 
 			if(item.mediaTypeChoice != null)
 			{
-				SearchResult sr = FindParent(ItemsMediaType, item.mediaTypeChoice.id);
+				SearchResult sr = FindParentMediaType(ItemsMediaType, item.mediaTypeChoice.id);
 				SearchResult sr2 = null;
 				SearchResult sr3 = null;
 				if (sr.Parent != null)
 				{
-					sr2 = FindParent(sr.Parent.children.ToList(), sr.Found.id);
+					sr2 = FindParentMediaType(sr.Parent.children.ToList(), sr.Found.id);
 					if (sr2.Parent != null)
 					{
-						sr3 = FindParent(sr2.Parent.children.ToList(), sr2.Found.id);
+						sr3 = FindParentMediaType(sr2.Parent.children.ToList(), sr2.Found.id);
 						if (sr3.Parent != null)
 						{
 							pickerMediaType.SelectedIndex = ItemsMediaType.FindIndex(x => x.id == (sr.Parent.id));
@@ -1016,7 +1016,7 @@ namespace TodoREST
 			await Navigation.PopAsync();
 		}
 
-		async void OnSaveActivated(object sender1, EventArgs e)
+		async void OnSaveActivated(object sender, EventArgs e)
 		{
 			item = (TodoItem)BindingContext;
 
@@ -1040,20 +1040,20 @@ namespace TodoREST
                         }
 						else
 						{
-							AppChoiseType test1 = ItemsMediaType.ElementAt(pickerMediaType.SelectedIndex);
-							item.mediaTypeChoice = new AppChoiseType() { id = test1.children[picker2MediaType.SelectedIndex].id };
+							AppChoiseType parentChoice = ItemsMediaType.ElementAt(pickerMediaType.SelectedIndex);
+							item.mediaTypeChoice = new AppChoiseType() { id = parentChoice.children[picker2MediaType.SelectedIndex].id };
 						}
 					}
 					else
 					{
-						AppChoiseType test1 = ItemsMediaType.ElementAt(pickerMediaType.SelectedIndex).children[picker2MediaType.SelectedIndex];
-						item.mediaTypeChoice = new AppChoiseType() { id = test1.children[picker3MediaType.SelectedIndex].id };
+						AppChoiseType parentChoice = ItemsMediaType.ElementAt(pickerMediaType.SelectedIndex).children[picker2MediaType.SelectedIndex];
+						item.mediaTypeChoice = new AppChoiseType() { id = parentChoice.children[picker3MediaType.SelectedIndex].id };
 					}
 				}
 				else
 				{
-					AppChoiseType test1 = ItemsMediaType.ElementAt(pickerMediaType.SelectedIndex).children[picker2MediaType.SelectedIndex].children[picker3MediaType.SelectedIndex];
-					item.mediaTypeChoice = new AppChoiseType() { id = test1.children[picker4MediaType.SelectedIndex].id };
+					AppChoiseType parentChoice = ItemsMediaType.ElementAt(pickerMediaType.SelectedIndex).children[picker2MediaType.SelectedIndex].children[picker3MediaType.SelectedIndex];
+					item.mediaTypeChoice = new AppChoiseType() { id = parentChoice.children[picker4MediaType.SelectedIndex].id };
 				}
 
 				// Free text is saved only while its field is part of the stack, so text typed
@@ -1084,20 +1084,20 @@ namespace TodoREST
 						}
 						else
 						{
-							AppChoiseType test1 = ItemsCommunicationPartner.ElementAt(pickerPartner.SelectedIndex);
-							item.communicationPartnerChoice = new AppChoiseType() { id = test1.children[picker2Partner.SelectedIndex].id };
+							AppChoiseType parentChoice = ItemsCommunicationPartner.ElementAt(pickerPartner.SelectedIndex);
+							item.communicationPartnerChoice = new AppChoiseType() { id = parentChoice.children[picker2Partner.SelectedIndex].id };
 						}
 					}
 					else
 					{
-						AppChoiseType test1 = ItemsCommunicationPartner.ElementAt(pickerPartner.SelectedIndex).children[picker2Partner.SelectedIndex];
-						item.communicationPartnerChoice = new AppChoiseType() { id = test1.children[picker3Partner.SelectedIndex].id };
+						AppChoiseType parentChoice = ItemsCommunicationPartner.ElementAt(pickerPartner.SelectedIndex).children[picker2Partner.SelectedIndex];
+						item.communicationPartnerChoice = new AppChoiseType() { id = parentChoice.children[picker3Partner.SelectedIndex].id };
 					}
 				}
 				else
 				{
-					AppChoiseType test1 = ItemsCommunicationPartner.ElementAt(pickerPartner.SelectedIndex).children[picker2Partner.SelectedIndex].children[picker3Partner.SelectedIndex];
-					item.communicationPartnerChoice = new AppChoiseType() { id = test1.children[picker4Partner.SelectedIndex].id };
+					AppChoiseType parentChoice = ItemsCommunicationPartner.ElementAt(pickerPartner.SelectedIndex).children[picker2Partner.SelectedIndex].children[picker3Partner.SelectedIndex];
+					item.communicationPartnerChoice = new AppChoiseType() { id = parentChoice.children[picker4Partner.SelectedIndex].id };
 				}
 
 			if(stack3.Children.Contains(textFieldPartner))
@@ -1126,20 +1126,20 @@ namespace TodoREST
 						}
 						else
 						{
-							AppChoiseType test1 = ItemsPlacePartner.ElementAt(pickerPartnerPlace.SelectedIndex);
-							item.placePartnerChoice = new AppChoiseType() { id = test1.children[picker2PartnerPlace.SelectedIndex].id };
+							AppChoiseType parentChoice = ItemsPlacePartner.ElementAt(pickerPartnerPlace.SelectedIndex);
+							item.placePartnerChoice = new AppChoiseType() { id = parentChoice.children[picker2PartnerPlace.SelectedIndex].id };
 						}
 					}
 					else
 					{
-						AppChoiseType test1 = ItemsPlacePartner.ElementAt(pickerPartnerPlace.SelectedIndex).children[picker2PartnerPlace.SelectedIndex];
-						item.placePartnerChoice = new AppChoiseType() { id = test1.children[picker3PartnerPlace.SelectedIndex].id };
+						AppChoiseType parentChoice = ItemsPlacePartner.ElementAt(pickerPartnerPlace.SelectedIndex).children[picker2PartnerPlace.SelectedIndex];
+						item.placePartnerChoice = new AppChoiseType() { id = parentChoice.children[picker3PartnerPlace.SelectedIndex].id };
 					}
 				}
 				else
 				{
-					AppChoiseType test1 = ItemsPlacePartner.ElementAt(pickerPartnerPlace.SelectedIndex).children[picker2PartnerPlace.SelectedIndex].children[picker3PartnerPlace.SelectedIndex];
-					item.placePartnerChoice = new AppChoiseType() { id = test1.children[picker4PartnerPlace.SelectedIndex].id };
+					AppChoiseType parentChoice = ItemsPlacePartner.ElementAt(pickerPartnerPlace.SelectedIndex).children[picker2PartnerPlace.SelectedIndex].children[picker3PartnerPlace.SelectedIndex];
+					item.placePartnerChoice = new AppChoiseType() { id = parentChoice.children[picker4PartnerPlace.SelectedIndex].id };
 				}
 
 			if (stack4.Children.Contains(textFieldPartnerPlace))
@@ -1168,20 +1168,20 @@ namespace TodoREST
 						}
 						else
 						{
-							AppChoiseType test1 = ItemsPlace.ElementAt(picker.SelectedIndex);
-							item.placeChoice = new AppChoiseType() { id = test1.children[picker2.SelectedIndex].id };
+							AppChoiseType parentChoice = ItemsPlace.ElementAt(picker.SelectedIndex);
+							item.placeChoice = new AppChoiseType() { id = parentChoice.children[picker2.SelectedIndex].id };
 						}
 					}
 					else
 					{
-						AppChoiseType test1 = ItemsPlace.ElementAt(picker.SelectedIndex).children[picker2.SelectedIndex];
-						item.placeChoice = new AppChoiseType() { id = test1.children[picker3.SelectedIndex].id };
+						AppChoiseType parentChoice = ItemsPlace.ElementAt(picker.SelectedIndex).children[picker2.SelectedIndex];
+						item.placeChoice = new AppChoiseType() { id = parentChoice.children[picker3.SelectedIndex].id };
 					}
 				}
 				else
 				{
-					AppChoiseType test1 = ItemsPlace.ElementAt(picker.SelectedIndex).children[picker2.SelectedIndex].children[picker3.SelectedIndex];
-					item.placeChoice = new AppChoiseType() { id = test1.children[picker4.SelectedIndex].id };
+					AppChoiseType parentChoice = ItemsPlace.ElementAt(picker.SelectedIndex).children[picker2.SelectedIndex].children[picker3.SelectedIndex];
+					item.placeChoice = new AppChoiseType() { id = parentChoice.children[picker4.SelectedIndex].id };
 				}
 				// This assignment is always overwritten by the branch below, which keeps the place
 				// text only while the free-text field is on screen and stores null otherwise.
@@ -1218,7 +1218,7 @@ namespace TodoREST
 			}
 		}
 
-		async void OnDeleteActivated(object sender2, EventArgs e)
+		async void OnDeleteActivated(object sender, EventArgs e)
 		{
 			// A new item has nothing on the server, so delete just leaves the page.
 			if (isNewItem)

@@ -51,23 +51,23 @@ namespace TodoREST
 
         async void ButtonSave_Clicked(object sender, EventArgs e)
         {
-            var UserAttendanceItem = (UserAttendanceItem)BindingContext;
+            var attendanceItem = (UserAttendanceItem)BindingContext;
             // A zero time is taken to mean no time was set, so midnight itself can never be saved.
-            if (UserAttendanceItem.JamAbsen == new TimeSpan(0, 0, 0))
+            if (attendanceItem.JamAbsen == new TimeSpan(0, 0, 0))
             {
                 await DisplayAlert("", "Jam harus diisi", "OK");
                 return;
             }
             (decimal PosLat, decimal PosLong, string PosRemark) = await GetLocation();
-            UserAttendanceItem.PosLat = PosLat;
-            UserAttendanceItem.PosLong = PosLong;
-            UserAttendanceItem.PosRemark = PosRemark;
+            attendanceItem.PosLat = PosLat;
+            attendanceItem.PosLong = PosLong;
+            attendanceItem.PosRemark = PosRemark;
             // Marked as needing sync before the local save, so a failed server sync leaves the
             // record queued.
-            UserAttendanceItem.IsSync = 1;
+            attendanceItem.IsSync = 1;
             // Disabled while saving so repeated taps cannot store duplicate records.
             buttonSave.IsEnabled = false;
-            if (await App.AppDataRepository.SaveUserAttendanceAsync(UserAttendanceItem))
+            if (await App.AppDataRepository.SaveUserAttendanceAsync(attendanceItem))
             {
                 if (await App.AppDataRepository.SyncDB(SyncDBMode.SyncToServer))
                 {

@@ -39,11 +39,11 @@ namespace TodoREST.Views
             parts[1] = parts[1].Replace('-', '+').Replace('_', '/');
             parts[1] += new String('=', (4 - parts[1].Length % 4) % 4);
             Byte[] payload = Convert.FromBase64String(parts[1]);
-            var personJson = System.Text.Encoding.UTF8.GetString(payload, 0, payload.Length);
-            var payloadJson = JsonConvert.DeserializeObject<Payload>(personJson);
+            var payloadJson = System.Text.Encoding.UTF8.GetString(payload, 0, payload.Length);
+            var tokenPayload = JsonConvert.DeserializeObject<Payload>(payloadJson);
             // Only the project id is taken from the payload. Every later request URL depends on
             // it.
-            Xamarin.Forms.Application.Current.Properties["Project"] = payloadJson.@case.project.id;
+            Xamarin.Forms.Application.Current.Properties["Project"] = tokenPayload.@case.project.id;
             await Xamarin.Forms.Application.Current.SavePropertiesAsync();
         }
 
@@ -71,8 +71,8 @@ namespace TodoREST.Views
                 Xamarin.Forms.Application.Current.Properties["Case"] = user.caseId;
                 await Xamarin.Forms.Application.Current.SavePropertiesAsync();
 
-                String output = JsonConvert.SerializeObject(user);
-                await getToken(output);
+                String userJson = JsonConvert.SerializeObject(user);
+                await getToken(userJson);
 
                 // Created after getToken so that the new service picks up the freshly stored
                 // token.
@@ -110,7 +110,7 @@ namespace TodoREST.Views
             }
         }
         //  Get the JWT token for the user that is trying to logIn.
-        public async Task getToken(String user)
+        public async Task getToken(String userJson)
         {
             try
             {
@@ -118,13 +118,13 @@ namespace TodoREST.Views
                 client.MaxResponseContentBufferSize = 256000;
                 // The response body is taken as the whole token string and stored as is.
                 var uri = new Uri(Constants.TokenUrl);
-                var content = new StringContent(user, Encoding.UTF8, "application/json");
+                var content = new StringContent(userJson, Encoding.UTF8, "application/json");
                 HttpResponseMessage response = null;
                 response = await client.PostAsync(uri, content);
                 if (response.IsSuccessStatusCode)
                 {
-                    var MyStream = await response.Content.ReadAsStreamAsync();
-                    StreamReader reader = new StreamReader(MyStream, Encoding.UTF8);
+                    var responseStream = await response.Content.ReadAsStreamAsync();
+                    StreamReader reader = new StreamReader(responseStream, Encoding.UTF8);
                     string token = reader.ReadToEnd();
                     Xamarin.Forms.Application.Current.Properties["Token"] = token;
                     await Xamarin.Forms.Application.Current.SavePropertiesAsync();
