@@ -36,11 +36,10 @@ namespace TodoREST
             }
            
 
-            var notreadData = new Dictionary<string, int>();
-            notreadData = await App.AppDataRepository.CheckLastAppSyncUpdateAsync(App.GetCurrentUserId());
+            var lastAppSyncUpdate = await App.AppDataRepository.CheckLastAppSyncUpdateAsync(App.GetCurrentUserId());
             // One alert is enough: the loop stops at the first sync category with a positive
             // count.
-            foreach (KeyValuePair<String, int> item in notreadData)
+            foreach (KeyValuePair<String, int> item in lastAppSyncUpdate)
             {
                 if (item.Value > 0)
                 {

@@ -13,16 +13,14 @@ namespace TodoREST
 		public LoginPage (string userName)
 		{
 			InitializeComponent ();
-			var item = new UserItem {UserName = userName};
-			BindingContext = item;
+			BindingContext = new UserItem {UserName = userName};
 
 			if (string.IsNullOrEmpty(App.RestUrl))
 			{
 			    App.RestUrl = "http://api.sample-host.example/";
 			}
 
-			string serverUrl = App.RestUrl;
-			serverUrlEntry.Text = serverUrl;
+			serverUrlEntry.Text = App.RestUrl;
 		}
 
 		async void OnLoginButtonClicked (object sender, EventArgs e)

@@ -1198,8 +1198,7 @@ namespace TodoREST
 
 			// The case id comes from Application.Properties["Case"] and is converted to an
 			// integer.
-			var c = Convert.ToInt32(Application.Current.Properties["Case"]);
-			item.@case = new Case { id = c };
+			item.@case = new Case { id = Convert.ToInt32(Application.Current.Properties["Case"]) };
 
 			item.content = content.Text;
 			// begin and end are built from the date part plus the time of day. Nothing here checks

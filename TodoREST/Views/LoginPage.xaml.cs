@@ -119,8 +119,7 @@ namespace TodoREST.Views
                 // The response body is taken as the whole token string and stored as is.
                 var uri = new Uri(Constants.TokenUrl);
                 var content = new StringContent(userJson, Encoding.UTF8, "application/json");
-                HttpResponseMessage response = null;
-                response = await client.PostAsync(uri, content);
+                HttpResponseMessage response = await client.PostAsync(uri, content);
                 if (response.IsSuccessStatusCode)
                 {
                     var responseStream = await response.Content.ReadAsStreamAsync();
