@@ -199,12 +199,12 @@ namespace TodoREST
                     await DisplayAlert("Kode stock " + parentFollowupItem.KodeUnit + " tidak dapat ditemukan", "", "OK");
                     return;
                 }
-                if (stock.Status == 1)
+                if (stock.Status == DataConstants.Status.Stock.Reserved)
                 {
                     await DisplayAlert("Unit " + parentFollowupItem.KodeUnit + " sudah di-reserve", "", "OK");
                     return;
                 }
-                if (stock.Status == 2)
+                if (stock.Status == DataConstants.Status.Stock.Unavailable)
                 {
                     await DisplayAlert("Unit " + parentFollowupItem.KodeUnit + " sudah tidak tersedia", "", "OK");
                     return;

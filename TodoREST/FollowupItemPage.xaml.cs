@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 
 using Xamarin.Forms;
+using Torrarix.DataModelDto;
 
 namespace TodoREST
 {
@@ -97,7 +98,7 @@ namespace TodoREST
 
             // The current KodeUnit goes to the query, so an already chosen unit can still appear
             // in the list even if it no longer qualifies as stock.
-            pickerKodeUnit.ItemsSource = await App.AppDataRepository.GetStockUnitCodeListAsync(projectID.ToString(), 0, item.KodeUnit);
+            pickerKodeUnit.ItemsSource = await App.AppDataRepository.GetStockUnitCodeListAsync(projectID.ToString(), DataConstants.Status.Stock.Available, item.KodeUnit);
             if (!string.IsNullOrEmpty(item.KodeUnit))
             {
                 pickerKodeUnit.SelectedItem = item.KodeUnit;
@@ -485,7 +486,7 @@ namespace TodoREST
 			var item = (FollowupItem)BindingContext;
 			// IsSync 1 marks the followup as pending upload. The parent form gets 2 after a
 			// successful local save.
-			item.IsSync = 1;
+			item.IsSync = (int)EntitySyncStatusEnum.SyncToServer;
             buttonSave.IsEnabled = false;
 
             if (isNewItem)
@@ -493,7 +494,7 @@ namespace TodoREST
 
             if (await App.AppDataRepository.SaveFollowupAsync(item))
 			{
-                parentFormItem.IsSync = 2;
+                parentFormItem.IsSync = (int)EntitySyncStatusEnum.PendingSyncChild;
                 if (await App.AppDataRepository.SaveFormAsync(parentFormItem))
                 {
 					if (await App.AppDataRepository.SyncDB(SyncDBMode.SyncToServer))
@@ -609,7 +610,7 @@ namespace TodoREST
                 FollowupId = item.FollowupId,
                 AssignmentDate = DateTime.UtcNow,
                 ActionType = action,
-                IsSync = 1,
+                IsSync = (int)EntitySyncStatusEnum.SyncToServer,
                 Priority = 0,
                 ToUserId = parentFormItem.MarketingUserId,
                 ToUserName = parentFormItem.MarketingUserName,

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using Xamarin.Forms;
+using Torrarix.DataModelDto;
 
 namespace TodoREST
 {
@@ -54,7 +55,7 @@ namespace TodoREST
             var nextPriority = await App.AppDataRepository.GetLastFollowupPriorityAsync(parentFormItem.FormId.ToString());
             // New entries start unsynced-flagged (IsSync = 1) with the next sequence number after
             // the form's current highest.
-            FollowupItem newItem = new FollowupItem { FollowupId = Guid.NewGuid(), FormId = parentFormItem.FormId, Status = 0, CreatedDate = DateTime.Today, IsSync = 1 ,Priority = (byte)(nextPriority+1),
+            FollowupItem newItem = new FollowupItem { FollowupId = Guid.NewGuid(), FormId = parentFormItem.FormId, Status = 0, CreatedDate = DateTime.Today, IsSync = (int)EntitySyncStatusEnum.SyncToServer ,Priority = (byte)(nextPriority+1),
                 CustomerName = parentFormItem.CustName};
             var followupPage = new FollowupItemPage(projectID, parentFormItem, newItem, true);
             await Navigation.PushAsync(followupPage);
@@ -99,7 +100,7 @@ namespace TodoREST
             {
                 var nextPriority = await App.AppDataRepository.GetLastFollowupPriorityAsync(parentFormItem.FormId.ToString());
                 FollowupItem newitem = item.Clone();
-                newitem.IsSync = 1;
+                newitem.IsSync = (int)EntitySyncStatusEnum.SyncToServer;
                 // The copy gets the next sequence number rather than the source's, e.g. a last
                 // priority of 4 gives 5. The byte cast wraps, so 255 + 1 becomes 0.
                 newitem.Priority = (byte)(nextPriority + 1);

@@ -1,5 +1,6 @@
 using System;
 using Xamarin.Forms;
+using Torrarix.DataModelDto;
 
 namespace TodoREST
 {
@@ -59,7 +60,7 @@ namespace TodoREST
             // BindingContext is the same followupItem set in the constructor, so the amount typed
             // into the Entry arrives here through the binding.
             var item = (FollowupItem)BindingContext;
-            item.IsSync = 1;
+            item.IsSync = (int)EntitySyncStatusEnum.SyncToServer;
             // Disabling the button blocks a second tap while the request is pending. Every path
             // that reaches the send enables it again.
             buttonAction.IsEnabled = false;

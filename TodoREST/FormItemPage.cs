@@ -3,6 +3,7 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using TodoREST.Services;
+using Torrarix.DataModelDto;
 
 namespace TodoREST
 {
@@ -57,7 +58,7 @@ namespace TodoREST
         {
             FormItem formItem = (FormItem)this.BindingContext;
             // The form is marked for sync before saving, so the following SyncDB call picks it up.
-            formItem.IsSync = 1;
+            formItem.IsSync = (int)EntitySyncStatusEnum.SyncToServer;
 
             // The button stays disabled until the whole save, sync and error report is finished,
             // which blocks double saves.

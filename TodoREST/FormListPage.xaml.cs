@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
+using Torrarix.DataModelDto;
 
 namespace TodoREST
 {
@@ -119,7 +120,7 @@ namespace TodoREST
             // Throws if the current user id is not a valid GUID string.
             item.MarketingUserId = Guid.Parse(App.GetCurrentUserId());
             item.Tanggal = DateTime.Today;
-            item.IsSync = 1;
+            item.IsSync = (int)EntitySyncStatusEnum.SyncToServer;
 
             var nextPage = new FormItemPage(ProjectID, true)
             {

@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Torrarix.DataModelDto;
 
 namespace TodoREST
 {
@@ -64,7 +65,7 @@ namespace TodoREST
             attendanceItem.PosRemark = PosRemark;
             // Marked as needing sync before the local save, so a failed server sync leaves the
             // record queued.
-            attendanceItem.IsSync = 1;
+            attendanceItem.IsSync = (int)EntitySyncStatusEnum.SyncToServer;
             // Disabled while saving so repeated taps cannot store duplicate records.
             buttonSave.IsEnabled = false;
             if (await App.AppDataRepository.SaveUserAttendanceAsync(attendanceItem))
